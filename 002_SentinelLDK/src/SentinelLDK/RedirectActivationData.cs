@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using SentinelLDK;
+
+namespace SentinelLDK
+{
+    /// <summary>
+    /// Property names become the JSON field names through JavaScriptSerializer, so renaming them
+    /// changes the request body.
+    /// </summary>
+    public class RedirectActivationData
+    {
+        public string SLAdminModeHFPrint { get; set; }
+        public string SLAdminModeCRC { get; set; }
+        public string SLUserModeHFPrint { get; set; }
+        public string SLUserModeCRC { get; set; }
+        public RedirectActivationData(){}
+    }
+
+    public static class RedirectActivationDataExtension
+    {
+        /// <summary>
+        /// When several fingerprints share a type, the first wins; a missing type leaves its two
+        /// fields null.
+        /// </summary>
+        public static RedirectActivationData Parse(string xmlstr)
+        {
+            List<host_fingerprint> hfps = host_fingerprint_extension.Parse(xmlstr);
+            RedirectActivationData ra = new RedirectActivationData();
+
+            host_fingerprint htod = hfps.FirstOrDefault(x => x.type == "SL-AdminMode");
+           
+            if (htod != null) {
+                ra.SLAdminModeHFPrint = htod.Value;
+                ra.SLAdminModeCRC = htod.crc;
+            }
+
+            htod = hfps.FirstOrDefault(x => x.type == "SL-UserMode");
+            if (htod != null)
+            {
+                ra.SLUserModeHFPrint = htod.Value;
+                ra.SLUserModeCRC = htod.crc;
+            }
+
+            return ra;
+        }
+    }
+}
