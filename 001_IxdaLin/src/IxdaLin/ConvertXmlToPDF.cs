@@ -1835,7 +1835,7 @@ namespace IxdaLin
                     }
                     else
                     {
-                        pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, Color.White, Color.Black, fontSize, new TableParams(6, fontSize + fontInCellOffset, 40, 100, 120, 80, 40, 120), strTableTitle, Align.CenterAlign, "T3", rowList.ToArray());
+                        pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, Color.White, Color.Black, fontSize, new TableParams(6, fontSize + fontInCellOffset, 40, 100, 120, 80, 40, 120), strTableTitle, Align.LeftAlign, "T3", rowList.ToArray());
                         pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
                         pageNum++;
 
@@ -1846,7 +1846,7 @@ namespace IxdaLin
                         headYOfset = yOffset;
                     }
                 }
-                pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, Color.White, Color.Black, fontSize, new TableParams(6, fontSize + fontInCellOffset, 40, 100, 120, 80, 40, 120), strTableTitle, Align.CenterAlign, "T3", rowList.ToArray());
+                pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, Color.White, Color.Black, fontSize, new TableParams(6, fontSize + fontInCellOffset, 40, 100, 120, 80, 40, 120), strTableTitle, Align.LeftAlign, "T3", rowList.ToArray());
                 yOffset += (uint)((fontSize + fontInCellOffset) * rowList.Count);
                 rowList.Clear();
             }
@@ -2490,7 +2490,7 @@ namespace IxdaLin
         /// every image file and barcode report it refers to. Any load or delete error stops the
         /// cleanup quietly.
         /// </summary>
-        private void DeleteXmlJobFile(string xmlFileName, bool delPDF)
+        internal void DeleteXmlJobFile(string xmlFileName, bool delPDF)
         {
             if (!System.IO.File.Exists(xmlFileName))
             {

@@ -33,6 +33,10 @@ namespace IxdaLin
                 // been picked.
                 if (test.MakePDF(this.mainFileName, false, true))
                 {
+                    if (this.checkBoxDeleteFiles.Checked)
+                    {
+                        test.DeleteXmlJobFile(this.mainFileName, false);
+                    }
                     MessageBox.Show("Converting succeeded!");
                 }
                 else

@@ -41,6 +41,8 @@ namespace PDFLibrary
         {
             pdfFilePath = filePath;
 
+            // A new document numbers its objects from 1.
+            PdfObject.StartDocument();
             catalogDict = new CatalogDict();
             pageTreeDict = new PageTreeDict();
 
