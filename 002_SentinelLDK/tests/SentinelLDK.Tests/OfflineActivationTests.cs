@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using SentinelLDK;
 using Xunit;
 
@@ -22,7 +23,7 @@ namespace SentinelLDK.Tests
         }
 
         [Fact]
-        public void ActivationAgainstTheStandInIsRefusedAndWritesNothing()
+        public async Task ActivationAgainstTheStandInIsRefusedAndWritesNothing()
         {
             string folder = NewFolder();
             string c2v = Path.Combine(folder, "host.c2v");
@@ -46,7 +47,7 @@ namespace SentinelLDK.Tests
                 {
                     activation.C2VFile = c2v;
                     activation.ProductKey = "KEY-42";
-                    ActivationResult result = activation.Activate().Result;
+                    ActivationResult result = await activation.Activate();
 
                     Assert.False(result.Success);
                     Assert.Equal(HttpStatusCode.Forbidden, result.StatusCode);
@@ -66,7 +67,7 @@ namespace SentinelLDK.Tests
         }
 
         [Fact]
-        public void ActivateRefusesBadInputBeforePostingAndDirectProfiles()
+        public async Task ActivateRefusesBadInputBeforePostingAndDirectProfiles()
         {
             string folder = NewFolder();
             string missing = Path.Combine(folder, "missing.c2v");
@@ -78,14 +79,14 @@ namespace SentinelLDK.Tests
             {
                 activation.C2VFile = empty;
                 activation.ProductKey = "";
-                Assert.Equal("Invalid product key.", activation.Activate().Result.ReasonPhrase);
+                Assert.Equal("Invalid product key.", (await activation.Activate()).ReasonPhrase);
 
                 activation.ProductKey = "KEY-42";
                 activation.C2VFile = missing;
-                Assert.Equal(missing + " not found.", activation.Activate().Result.ReasonPhrase);
+                Assert.Equal(missing + " not found.", (await activation.Activate()).ReasonPhrase);
 
                 activation.C2VFile = empty;
-                ActivationResult result = activation.Activate().Result;
+                ActivationResult result = await activation.Activate();
                 Assert.False(result.Success);
                 Assert.Equal(empty + " does not contain valid MAC ID info.", result.ReasonPhrase);
             }
