@@ -345,9 +345,9 @@ namespace PDFLibrary
         /// </summary>
         public byte[] GetContentDict(long filePos, out Int32 size)
         {
-            StringBuilder stream = new StringBuilder(content.ToString());
+            string stream = content.ToString();
             int saved = 0;
-            foreach (string line in content.ToString().Split('\n'))
+            foreach (string line in stream.Split('\n'))
             {
                 if (line.Trim() == "q")
                     saved++;
@@ -356,11 +356,11 @@ namespace PDFLibrary
             }
             for (; saved > 0; saved--)
             {
-                stream.Append("Q\r\n");
+                stream += "Q\r\n";
             }
 
             string contentDict = String.Format("{0} 0 obj\r\n<</Length {1}>>\r\nstream\r\n{2}\r\nendstream\r\nendobj\r\n",
-                                               objectNum, Encoding.UTF8.GetByteCount(stream.ToString()), stream);
+                                               objectNum, Encoding.UTF8.GetByteCount(stream), stream);
 
             return GetUTF8Bytes(contentDict, filePos, out size);
         }

@@ -145,8 +145,8 @@ namespace PDFLibrary
         }
 
         /// <summary>
-        /// Lays out one row under the last: a cell for every column of the table, and the row's
-        /// texts in the first of them. With the row's wrap flag set, a text wraps within its
+        /// Lays out one row under the last: a cell for every column of the table, each holding
+        /// the row's text for that column, if it gives one. With the row's wrap flag set, a text wraps within its
         /// column and the row grows by one row height a line. The number of lines the row used,
         /// counting the first, is added to lines. Returns false when the table has no columns.
         /// </summary>
