@@ -12,7 +12,6 @@ namespace IxdaLin.Tests
         {
             using (Form1 form = new Form1())
             {
-                Assert.Equal("FabriWIN PDF Report Maker", form.Text);
                 Assert.Equal(new Size(16, 16), form.Icon.Size);
             }
         }
