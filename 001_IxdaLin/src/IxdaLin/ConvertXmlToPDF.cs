@@ -1221,7 +1221,7 @@ namespace IxdaLin
             }
 
             //add machine name
-            string myMachine_fn = rootNode.SelectSingleNode("stk_mac_BarCode").InnerText;
+            string myMachine_fn = GetChildNoeText(rootNode, "stk_mac_BarCode");
             bol = GetImagePixelSize(myMachine_fn, ref w, ref h);
             // The machine barcode keeps its aspect ratio when shrunk to 20 points high. For
             // example, 200 by 40 becomes 100 by 20. If loading failed, w and h still hold the
@@ -2221,6 +2221,7 @@ namespace IxdaLin
                 {
                     pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
                     curY = pageTop;
+                    yOffset = pageTop;
                     curX = pageLeft;
                     pageNum++;
                 }
@@ -2270,6 +2271,7 @@ namespace IxdaLin
                 {
                     pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
                     curY = pageTop;
+                    yOffset = pageTop;
                     curX = pageLeft;
                     pageNum++;
                 }
@@ -2883,9 +2885,9 @@ namespace IxdaLin
                     }
                 }
 				
-				// RptType is optional and defaults to 0. A non-numeric value throws and ends the
-				// conversion.
-				int repTy = 0;
+				// RptType is optional; only a report that gives 0 has its PDF removed again below. A
+				// non-numeric value throws and ends the conversion.
+				int repTy = -1;
                 foreach (XmlAttribute attr in pocRoot.DocumentElement.Attributes)
                 {
                     if(attr.Name == "RptType")
@@ -3004,8 +3006,10 @@ namespace IxdaLin
                 }
             }
 
-            // The generator is dropped so that the next call starts with a new document.
+            // The generator and the stack summary flag are dropped so that the next call starts
+            // with a new document.
             pdfGenerator = null;
+            hasStackSummary = false;
             return blRtn;
         }
     }

@@ -452,7 +452,13 @@ namespace IxdaLin
 				labelDueDate.Text = "Due Date: " + PartInfo.DueDate;
 				labelWordOrder.Text = "Work Order: " + PartInfo.WoNumber;
 				labelSize.Text = PartInfo.GetPartSizeInfo();
-				pictureBoxPart.Load(PartInfo.GetPartJpgPath(XmlJobPath));
+				try	{
+					pictureBoxPart.Load(PartInfo.GetPartJpgPath(XmlJobPath));
+				}	catch (Exception ex)	{
+					// A missing part picture leaves the picture box empty, and the barcodes are
+					// still made for this part.
+					pictureBoxPart.Image = null;
+				}
 
 				int nBarWidth = 450;
 				int nBarHeight = 50;
@@ -572,6 +578,7 @@ namespace IxdaLin
 				Bitmap bmp = new Bitmap(groupBoxLabel.Width, groupBoxLabel.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 				groupBoxLabel.DrawToBitmap(bmp, new Rectangle(0, 0, groupBoxLabel.Width, groupBoxLabel.Height));
 				bmp.Save(rptName, System.Drawing.Imaging.ImageFormat.Jpeg);
+				bmp.Dispose();
 
 				if (pictureBoxPartName.Image != null) 
 				{ 
@@ -629,10 +636,10 @@ namespace IxdaLin
 										string typeString = node1.Attributes["type"].Value;
 										if (typeString == "FW_Text")	{
 											wind = new Label();
-											this.Controls.Add(wind);
+											groupBoxLabel.Controls.Add(wind);
 										}	else if (typeString == "FW_Bmp")	{
 											wind = new PictureBox();
-											this.Controls.Add(wind);
+											groupBoxLabel.Controls.Add(wind);
 										}	else if (typeString == "FW_PartName")	{
 											wind = labelPartName;
 										}	else if (typeString == "FW_PartQuantity")	{
@@ -814,8 +821,8 @@ namespace IxdaLin
 					{
 						string path = XmlJobPath + strFileName + "-prg-barcode.jpg";
 						// Single type: every barcode goes under n_params. Otherwise the nth saved
-						// file goes to the nth sht_info, and the counter only advances on a
-						// successful save.
+						// file goes to the nth sht_info, if there is one, and the counter only
+						// advances on a successful save.
 						if (!ncFileType)	
 						{	// 어셈블리를 건 다중파트 strFileName	만 있으면 됨
 							XmlNode prgNode = parNode.SelectSingleNode("n_params");
@@ -825,7 +832,8 @@ namespace IxdaLin
 							XmlNode prgNode = parNode.SelectSingleNode("shts");
 							if (prgNode != null)	{
 								XmlNodeList prgNodeList = prgNode.SelectNodes("sht_info");
-								CreateNode(xmlDoc, prgNodeList.Item(nNCFileCount), "ncfile_name_barcode", path);
+								if (nNCFileCount < prgNodeList.Count)
+									CreateNode(xmlDoc, prgNodeList.Item(nNCFileCount), "ncfile_name_barcode", path);
 								++ nNCFileCount;
 							}
 						}

@@ -174,7 +174,7 @@ namespace IxdaLin
                 lastLine += fontSize + fontInCellOffset;
             } else
             {
-                ttLines = pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize,
+                pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize,
                                                         new TableParams(2, fontSize + fontInCellOffset, new uint[] { 100, 400 }),
                                                         strTitle, PDFLibrary.Align.LeftAlign, "T3", list.ToArray());
                 pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
@@ -199,7 +199,7 @@ namespace IxdaLin
             }
             else
             {
-                ttLines += pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize,
+                pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize,
                                                         new TableParams(2, fontSize + fontInCellOffset, new uint[] { 100, 400 }),
                                                         strTitle, PDFLibrary.Align.LeftAlign, "T3", list.ToArray());
                 pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
@@ -634,10 +634,9 @@ namespace IxdaLin
                     imageHeight =  (uint)(2.0 / 3 * pageWidth);
                 }
 
-                // Second cap: the vertical size is tested against pageWidth / 4 (153 pt) but
-                // scaled to a quarter of pageHeight (198 pt). For example, 300 × 600 becomes 300 ×
-                // 198 … the width shrinks proportionally to 99.
-                if (imageWidth > (uint)(pageWidth / 4.0))
+                // Second cap: the vertical size may not exceed a quarter of pageHeight (198 pt). For
+                // example, 300 × 600 becomes 99 × 198.
+                if (imageWidth > (uint)(pageHeight / 4.0))
                 {
                     imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
                     imageWidth = (uint)(0.25 * pageHeight);
@@ -739,7 +738,7 @@ namespace IxdaLin
                         list.Add(new TextTableRow(true, fontSize, "T1", aligns,
                                         new string[] { dr["station"].ToString(),
                                                        dr["tool_type"].ToString(),
-                                                       dr["tool_angle"].ToString(),
+                                                       dr.Table.Columns.Contains("tool_angle") ? dr["tool_angle"].ToString() : "",
                                                        dr["tool_size"].ToString(),
                                                        dr["tool_count"].ToString()}));
                         strTitle = "";
@@ -1170,7 +1169,7 @@ namespace IxdaLin
                         imageHeight = (uint)(2.0 / 3 * pageWidth);
                     }
 
-                    if (imageWidth > (uint)(pageWidth / 4.0))
+                    if (imageWidth > (uint)(pageHeight / 4.0))
                     {
                         imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
                         imageWidth = (uint)(0.25 * pageHeight);
@@ -1627,7 +1626,7 @@ namespace IxdaLin
                         imageHeight = (uint)(2.0 / 3 * pageWidth);
                     }
 
-                    if (imageWidth > (uint)(pageWidth / 4.0))
+                    if (imageWidth > (uint)(pageHeight / 4.0))
                     {
                         imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
                         imageWidth = (uint)(0.25 * pageHeight);

@@ -173,8 +173,8 @@ namespace PDFLibrary
                 contentDictCollection[pageNum - 1].SetStream(pageImages.ShowImage("IMG" + imageDictCollection.Count.ToString(),
                     LLX, pageDictCollection[pageNum - 1].PageHeight - LLY, dspWidth, dspHeight));
 
-                // This is appended after the image-drawing operators.
-                contentDictCollection[pageNum - 1].SetStream("q\r\n");
+                // Restores the graphics state that ShowImage saved before drawing.
+                contentDictCollection[pageNum - 1].SetStream("Q\r\n");
 
                 // Adding the image after the name is built keeps the names IMG0, IMG1 and so on in
                 // step with list order.
@@ -188,7 +188,7 @@ namespace PDFLibrary
         /// </summary>
         public Boolean OutputPDF()
         {
-            FileStream pdfFile;
+            FileStream pdfFile = null;
             Int32 byteCount;
 
             try
@@ -253,6 +253,13 @@ namespace PDFLibrary
             {
                 Console.WriteLine(ioEx.Message);
                 return false;
+            }
+            finally
+            {
+                if (pdfFile != null)
+                {
+                    pdfFile.Dispose();
+                }
             }
             return true;
         }

@@ -432,11 +432,12 @@ namespace PDFLibrary
     public class PageImages
     {
         /// <summary>
-        /// Draws the image scaled to width by height points, with its lower-left corner at x, y.
+        /// Saves the graphics state and draws the image scaled to width by height points, with its
+        /// lower-left corner at x, y. The caller restores the state afterwards.
         /// </summary>
         public string ShowImage(string name, uint x, uint y, uint width, uint height)
         {
-            return String.Format("q\r\n{0} 0 0 {1} {2} {3} cm\r\n/{4} Do\r\nQ\r\n", width, height, x, y, name);
+            return String.Format("q\r\n{0} 0 0 {1} {2} {3} cm\r\n/{4} Do\r\n", width, height, x, y, name);
         }
     }
     #endregion

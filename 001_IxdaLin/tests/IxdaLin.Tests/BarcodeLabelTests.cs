@@ -33,7 +33,8 @@ namespace IxdaLin.Tests
         [Fact]
         public void MakePDFDrawsALabelPerPartWhoseNameBarcodeReadsBack()
         {
-            string job = BarcodeJob("1", Reports.Sheet("S1", "s1.jpg", Reports.Part("PART-A", 2, "p.jpg"), Reports.Part("PART-B", 1, "p.jpg")));
+            // PART-B's picture is missing; its label still gets its own name barcode.
+            string job = BarcodeJob("1", Reports.Sheet("S1", "s1.jpg", Reports.Part("PART-A", 2, "p.jpg"), Reports.Part("PART-B", 1, "missing.jpg")));
 
             Assert.True(new ConvertXmlToPDF().MakePDF(job, false, true));
 

@@ -53,8 +53,17 @@ namespace IxdaLin.Tests
         {
             Reports.NewWorkingFolder();
             SheetReport("S1", "S1.jpg", "S1.jpg");
+            // Tool rows without an angle column, enough of them to go on over a new page.
+            string tools = "";
+            for (int station = 1; station <= 80; station++)
+            {
+                tools += "<tool_info><station>T" + station + "</station><tool_type>RO</tool_type><tool_size>5</tool_size><tool_count>1</tool_count></tool_info>";
+            }
+            File.WriteAllText("S1.xml", File.ReadAllText("S1.xml").Replace("</shts>", tools + "</shts>"));
             Assert.True(PDFFromFWXML.MakePDFFromFWXML("S1.xml", false, false));
-            Assert.Contains("(SHEET NAME: S1) Tj", Reports.ValidPdf("S1.pdf"));
+            string pdf = Reports.ValidPdf("S1.pdf");
+            Assert.Contains("(SHEET NAME: S1) Tj", pdf);
+            Assert.Contains("(T80) Tj", pdf);
 
             JobReport("S1", "S3");
             Assert.False(PDFFromFWXML.MakePDFFromFWXML("job.xml", false, false));

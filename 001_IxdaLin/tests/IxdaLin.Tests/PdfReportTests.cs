@@ -1,6 +1,9 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using PDFLibrary;
 using Xunit;
 
@@ -24,6 +27,48 @@ namespace IxdaLin.Tests
             Assert.Contains("/IMG0 Do", pdf);
             Assert.Contains("/Filter /DCTDecode", pdf);
             Assert.Contains(Encoding.GetEncoding(28591).GetString(File.ReadAllBytes("s1.jpg")), pdf);
+        }
+
+        [Fact]
+        public void AnAllSheetReportKeepsItsPdfAndTheNextReportStillGetsItsStackingLayout()
+        {
+            Reports.NewWorkingFolder();
+            Reports.Jpeg("s1.jpg", Color.Navy);
+            // A stacking layout name and no machine barcode.
+            string sheet = Reports.Sheet("S1", "s1.jpg", Reports.Part("P1", 1, "s1.jpg")).Replace("</sht_info>", "<stk_layout_name>STK-1</stk_layout_name></sht_info>");
+            Reports.JobReport("all.xml", "<stk_summary/>", sheet);
+            File.WriteAllText("all.xml", File.ReadAllText("all.xml").Replace("ReportStyleSheet.xsl", "ReportStyleAllSheet.xsl"));
+            Reports.JobReport("job.xml", "", sheet);
+
+            ConvertXmlToPDF converter = new ConvertXmlToPDF();
+            Assert.True(converter.MakePDF("all.xml", false, true));
+            string pdf = Reports.ValidPdf("all.pdf");
+            Assert.Contains("(STACK SUMMARY REPORT) Tj", pdf);
+            Assert.DoesNotContain("(STACKING LAYOUT REPORT) Tj", pdf);
+
+            Assert.True(converter.MakePDF("job.xml", false, true));
+            Assert.Contains("(STACKING LAYOUT REPORT) Tj", Reports.ValidPdf("job.pdf"));
+        }
+
+        [Fact]
+        public void AnNcReportWhoseBarcodeGoesOnANewPageDrawsTheNextOperationOnThatPage()
+        {
+            Reports.NewWorkingFolder();
+            Reports.Jpeg("nc.jpg", Color.Black);
+            // The comment wraps until the NC-file barcode no longer fits on the first page.
+            File.WriteAllText("nc.xml",
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<?xml-stylesheet type=\"text/xsl\" href=\"NCReportStyleSheet.xsl\"?>\r\n" +
+                "<report><report_date>2026-12-14</report_date><sheet_name>S1</sheet_name><n_params><units>mm</units><program>PRG</program>" +
+                "<machine>LASER-3</machine><sht_comment>" + string.Concat(Enumerable.Repeat("WORD ", 820)) + "</sht_comment><ncfile_name>S1.nc</ncfile_name>" +
+                "<ncfile_name_barcode>nc.jpg</ncfile_name_barcode><next_operation>BEND</next_operation></n_params><shts><pic>nc.jpg</pic></shts></report>");
+
+            Assert.True(new ConvertXmlToPDF().MakePDF("nc.xml", false, false));
+
+            string pdf = Reports.ValidPdf("nc.pdf");
+            // The barcode stands at the top of the second page, and the next-operation row below it.
+            Assert.Contains("40 752 cm\r\n/IMG0 Do", pdf);
+            double y = double.Parse(Regex.Match(pdf, @"([\d.]+) Td\r\n\(NEXT OPERATION:\) Tj").Groups[1].Value, CultureInfo.InvariantCulture);
+            Assert.InRange(y, 40, 752);
         }
 
         [Fact]
