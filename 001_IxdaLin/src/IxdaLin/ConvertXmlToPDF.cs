@@ -919,7 +919,7 @@ namespace IxdaLin
                         "", Align.LeftAlign, "T3", rowList.ToArray());
 
                     //add the images first.
-                    pdfGenerator.AddImage(pageNum, strPicName, (uint)(xOffset + line1Width + 5), (uint)(headYOfset + imageHeight + 5), imageWidth - 10, imageHeight - 10);
+                    pdfGenerator.AddImage(pageNum, strPicName, xOffset + line1Width + 5, headYOfset + imageHeight + 5, imageWidth - 10, imageHeight - 10);
                     //add the left column
                     TextAndTables txtTable = new TextAndTables(new PageSize());
 
@@ -934,29 +934,29 @@ namespace IxdaLin
                     int partRowIndex = 1;
                     foreach (string strPrtName in strPrtNames[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtName, Align.LeftAlign, "T1");
                     }
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNoeText(nodeItem, "size"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNoeText(nodeItem, "customer"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNoeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNoeText(nodeItem, "material"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNoeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
 
                     foreach (string strPrtComment in strPrtComments[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight) ), 
+                        pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight) ), 
                             Color.White, Color.Black, fontSize - 2, strPrtComment, Align.LeftAlign, "T1");
                         if (--maxCommentNeeds <= 0)
                         {
@@ -968,7 +968,7 @@ namespace IxdaLin
                     // at the same position for every part.
                     while (maxCommentNeeds-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + 3), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, "", Align.LeftAlign, "T1");
                     }
 
@@ -977,7 +977,7 @@ namespace IxdaLin
                     
                     foreach (string strPrtWOEx in strPrtWO[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + line1Width + 5), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtWOEx, Align.LeftAlign, "T1");
                         if (--myCheck <= 0)
                         {
@@ -986,12 +986,12 @@ namespace IxdaLin
                     }
                     while (myCheck-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + line1Width + 5), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
                     }
                     foreach (string strPrtRoute in strPrtROUTE[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + line1Width + 5), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtRoute, Align.LeftAlign, "T1");
                         if (--prt_wo_route_max <= 0)
                         {
@@ -1000,7 +1000,7 @@ namespace IxdaLin
                     }
                     while (prt_wo_route_max-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(xOffset + line1Width + 5), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
                     }
                 }
@@ -1008,9 +1008,9 @@ namespace IxdaLin
                 {
                     // The right half of the band starts after one full text-plus-picture pair:
                     // xOffset + 3 + 170 + 80.
-                    uint char2Offset = (uint)xOffset + 3 + line1Width + line2Width;
+                    uint char2Offset = xOffset + 3 + line1Width + line2Width;
 
-                    pdfGenerator.AddImage(pageNum, strPicName, (uint)(char2Offset + line1Width + 5), (uint)(headYOfset + imageHeight + 5), imageWidth - 10, imageHeight - 10);
+                    pdfGenerator.AddImage(pageNum, strPicName, char2Offset + line1Width + 5, headYOfset + imageHeight + 5, imageWidth - 10, imageHeight - 10);
                     //add the left column
                     TextAndTables txtTable = new TextAndTables(new PageSize());
 
@@ -1023,29 +1023,29 @@ namespace IxdaLin
                     int partRowIndex = 1;
                     foreach (string strPrtName in strPrtNames[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtName, Align.LeftAlign, "T1");
                     }
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNoeText(nodeItem, "size"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)),
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)),
                         Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)),
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)),
                         Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNoeText(nodeItem, "customer"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNoeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNoeText(nodeItem, "material"), Align.LeftAlign, "T1");
-                    pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                    pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                         Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNoeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
 
                     foreach (string strPrtComment in strPrtComments[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight) ),
+                        pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight) ),
                             Color.White, Color.Black, fontSize - 2, strPrtComment, Align.LeftAlign, "T1");
                         if (--maxCommentNeeds <= 0)
                         {
@@ -1054,7 +1054,7 @@ namespace IxdaLin
                     }
                     while (maxCommentNeeds-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, "", Align.LeftAlign, "T1");
                     }
 
@@ -1063,7 +1063,7 @@ namespace IxdaLin
 
                     foreach (string strPrtWOEx in strPrtWO[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset + 5 + line1Width), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtWOEx, Align.LeftAlign, "T1");
                         if (--myCheck <= 0)
                         {
@@ -1072,12 +1072,12 @@ namespace IxdaLin
                     }
                     while (myCheck-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset + 5 + line1Width), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
                     }
                     foreach (string strPrtRoute in strPrtROUTE[partsAdded - 1])
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset + 5 + line1Width), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtRoute, Align.LeftAlign, "T1");
                         if (--prt_wo_route_max <= 0)
                         {
@@ -1086,7 +1086,7 @@ namespace IxdaLin
                     }
                     while (prt_wo_route_max-- > 0)
                     {
-                        pdfGenerator.AddText(pageNum, (uint)(char2Offset + 5 + line1Width), (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
+                        pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
                     }
 
@@ -1228,7 +1228,7 @@ namespace IxdaLin
             // program barcode's size.
             if (h > 20)
             {
-                w = (uint)((20f / (Single)h) * w);
+                w = (uint)((20f / h) * w);
                 h = 20;
             }
 
@@ -1274,7 +1274,7 @@ namespace IxdaLin
                 
                 // Checks that the optional "Table" caption and the picture fit together before
                 // either is drawn.
-                IncreaseYOffset(ref yOffset, ref pageNum, ((tmpTitleEx == null) ? (uint)0 : fontSize) + h + 10, true);
+                IncreaseYOffset(ref yOffset, ref pageNum, ((tmpTitleEx == null) ? 0 : fontSize) + h + 10, true);
                 if (tmpTitleEx != null)
                 {
                     IncreaseYOffset(ref yOffset, ref pageNum, fontSize + 10, false);
@@ -1285,7 +1285,7 @@ namespace IxdaLin
                 {
                     IncreaseYOffset(ref yOffset, ref pageNum, h, false);
                     // The picture is centred horizontally.
-                    pdfGenerator.AddImage(pageNum, em_fn, (uint)((pageWidth - w) / 2), yOffset, w, h);
+                    pdfGenerator.AddImage(pageNum, em_fn, (pageWidth - w) / 2, yOffset, w, h);
                 }
             }
             return true;
@@ -1885,7 +1885,7 @@ namespace IxdaLin
                 if (bol)
                 {
                     IncreaseYOffset(ref yOffset, ref pageNum, h, false);
-                    pdfGenerator.AddImage(pageNum, em_fn, (uint)((pageWidth - w) / 2), yOffset, w, h);
+                    pdfGenerator.AddImage(pageNum, em_fn, (pageWidth - w) / 2, yOffset, w, h);
                 }
             }
             return true;

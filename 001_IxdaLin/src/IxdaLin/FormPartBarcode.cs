@@ -494,7 +494,7 @@ namespace IxdaLin
 				}
 
 				// 위치 조정
-				double xy = (double)pictureBoxPart.Width / (double)pictureBoxPart.Height;
+				double xy = (double)pictureBoxPart.Width / pictureBoxPart.Height;
 				// Fits the part picture, keeping its aspect ratio, into the height below the name
 				// barcode less a 12-pixel margin. A 96x79 box gives a ratio of about 1.22, so a
 				// height of 150 gives a width of 182. It only moves when there is room to the

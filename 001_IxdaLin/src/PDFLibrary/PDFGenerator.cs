@@ -81,7 +81,7 @@ namespace PDFLibrary
 
         public Int32 PageCount()
         {
-            return (Int32)(pageDictCollection.Count);
+            return pageDictCollection.Count;
         }// public Int32 PageCount()
 
         public void AddText(int pageNum, uint posX, uint posY, Color cellColor, Color lineColor, uint fontSize, String tableTitle,
@@ -241,7 +241,7 @@ namespace PDFLibrary
                 pdfFile.Write(infoDict.GetInfoDict(pdfFile.Length, out byteCount), 0, byteCount);
 
                 // Write Cross-Reference Table for all byte-offsets of the releavnt PDF objects
-                pdfFile.Write(pdfUtility.CreateXrefTable(pdfFile.Length, out byteCount), 0, byteCount); ;
+                pdfFile.Write(pdfUtility.CreateXrefTable(pdfFile.Length, out byteCount), 0, byteCount);
 
                 // Write File-Trailer
                 pdfFile.Write(pdfUtility.GetTrailer(catalogDict.objectNum, infoDict.objectNum, out byteCount), 0, byteCount);
