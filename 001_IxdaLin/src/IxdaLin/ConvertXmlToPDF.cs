@@ -245,8 +245,6 @@ namespace IxdaLin
                 yOffset += ((fontSize + fontInCellOffset) * intNextOPRows);
                 rowList.Clear();
             }
-            rowList = null;
-            columnaligns = null;
 
             // The barcode is placed below the text. When its file does not exist,
             // MakeNextOperationLabel adds nothing.
@@ -921,7 +919,6 @@ namespace IxdaLin
                     //add the images first.
                     pdfGenerator.AddImage(pageNum, strPicName, xOffset + line1Width + 5, headYOfset + imageHeight + 5, imageWidth - 10, imageHeight - 10);
                     //add the left column
-                    TextAndTables txtTable = new TextAndTables(new PageSize());
 
                     uint fontHeight = maxCharHeight;
                     if (extraRows > 0)
@@ -1012,7 +1009,6 @@ namespace IxdaLin
 
                     pdfGenerator.AddImage(pageNum, strPicName, char2Offset + line1Width + 5, headYOfset + imageHeight + 5, imageWidth - 10, imageHeight - 10);
                     //add the left column
-                    TextAndTables txtTable = new TextAndTables(new PageSize());
 
                     uint fontHeight = maxCharHeight;
                     if (extraRows > 0)
@@ -2529,9 +2525,6 @@ namespace IxdaLin
                 {
                     tmpDoc = new XmlDocument();
                     tmpDoc.Load(xmlFileName);
-
-                    items = null;
-                    alist = null;
 
                     //the <pic> element, sheets' group picture;
                     //delete from temp directory;

@@ -280,8 +280,7 @@ namespace IxdaLin
 					// The presence of stk_sht_info alone turns stack output on, even if it has no
 					// child values.
 					bOutputStkBarcode = true;
-					XmlNode subNode = node;
-					foreach(XmlNode node2 in subNode.ChildNodes)
+					foreach(XmlNode node2 in node.ChildNodes)
 					{
 						if (node2.Name == "stk_layout_name")
 						{
@@ -930,7 +929,6 @@ namespace IxdaLin
 
 						string rptName = XmlJobFileName;
 						rptName = rptName.Substring(0, rptName.LastIndexOf('.'));
-						string	strName = rptName.Substring(rptName.LastIndexOf('\\') + 1);
 						// For "C:\jobs\A1.xml" this gives "C:\jobs\A1-BarCode.xml".
 						rptName = rptName + "-BarCode.xml";
 						OutputBarcode(xmlOutDoc, xmlOutDoc.DocumentElement);

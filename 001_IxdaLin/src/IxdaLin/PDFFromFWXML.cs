@@ -983,7 +983,6 @@ namespace IxdaLin
                 flag = false;
             }
 
-            shtXMLFilePath = null;
             return flag;
         }
 
