@@ -2350,8 +2350,8 @@ namespace IxdaLin
             }
 
 
-            uint Width = 612;
-            uint Height = 792;
+            uint Width = pageWidth;
+            uint Height = pageHeight;
             uint marginT = 36;
             // Defaults: a 0.16-inch side margin gives floor(11.52) = 11 points, and a 4.19-inch
             // horizontal pitch gives floor(301.68) = 301 points, for a 2 by 5 grid of 4 by 2 inch
@@ -2410,8 +2410,8 @@ namespace IxdaLin
             catch (Exception)
             {
                 //there is no valid "barcode_params", set default values
-                Width = 612;
-                Height = 792;
+                Width = pageWidth;
+                Height = pageHeight;
                 marginT = 36;
                 marginS = (uint)Math.Floor(0.16 * 72.0);
 

@@ -261,7 +261,7 @@ namespace IxdaLin
 					bNeedBarcodeLabelSetting = true;
 					// Only the exact text "1" means append to the job file. Anything else writes a
 					// separate barcode report.
-					AppendMode = (node.InnerText == "1") ? true : false;
+					AppendMode = node.InnerText == "1";
 				}	else if (node.Name == "nc_file_name")	{
 					bNeedNCFileSetting = true;
 					string str = node.InnerText;
@@ -271,7 +271,7 @@ namespace IxdaLin
 					str = str.Substring(nPos + 1, str.Length - nPos - 1);
 					NCFileList.Add(str);
 				}	else if (node.Name == "nc_file_type")	{
-					ncFileType = (node.InnerText == "1") ? true : false;
+					ncFileType = node.InnerText == "1";
 				}	else if (node.Name == "next_operation_name")	{
 					nextOperation = node.InnerText;
 					int nPos = nextOperation.LastIndexOf("\\");
@@ -468,7 +468,6 @@ namespace IxdaLin
 				strData = strData.ToUpper();
 				strData = strData.Replace('_', '-');
 				int nCount = strData.Length;
-				int maxCount = 48;
 				// Text is capped at 48 characters so it fits the widest bar width.
 				if (nCount > maxCount)	{
 					strData = strData.Substring(0, maxCount);
@@ -621,7 +620,7 @@ namespace IxdaLin
 						{
 							// A non-numeric value throws and is caught by the outer catch, which
 							// skips the rest of the setting file.
-							SummaryOutputOnly = (int.Parse(node.InnerText) == 1) ? true  : false;
+							SummaryOutputOnly = int.Parse(node.InnerText) == 1;
 						}
 						else if (node.Name == "Label")
 						{
@@ -870,7 +869,6 @@ namespace IxdaLin
 				strData = strData.Replace('_', '-');
 				strData = strData.Replace(',', '-');
 				int nCount = strData.Length;
-				int maxCount = 48;
 				if (nCount > maxCount)	{
 					strData = strData.Substring(0, maxCount);
 					nCount = maxCount;
