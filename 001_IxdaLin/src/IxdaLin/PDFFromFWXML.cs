@@ -618,33 +618,31 @@ namespace IxdaLin
                 // The bitmap is opened only to read its size and is disposed straight away. The
                 // PDF library is later given the file path.
                 Bitmap newImage = new Bitmap(dtShts.Rows[0]["pic"].ToString());
-                uint imageHeight, imageWidth;
-                // imageHeight holds the bitmap's pixel width and imageWidth its pixel height. The
-                // scaling and AddImage below keep that pairing.
-                imageHeight = (uint)(newImage.Width);
-                imageWidth = (uint)newImage.Height;
+                uint imageWidth, imageHeight;
+                imageWidth = (uint)(newImage.Width);
+                imageHeight = (uint)newImage.Height;
                 newImage.Dispose();
 
                 // First cap: the horizontal size may not exceed two thirds of the page width, 408
                 // pt, and the other dimension is scaled by the same ratio. For example, 816 × 300
                 // becomes 408 × 150.
-                if (imageHeight > (uint)(pageWidth * 2.0 / 3))
+                if (imageWidth > (uint)(pageWidth * 2.0 / 3))
                 {
-                    imageWidth =  (uint)(imageWidth * (2.0 / 3 * pageWidth / imageHeight));
-                    imageHeight =  (uint)(2.0 / 3 * pageWidth);
+                    imageHeight =  (uint)(imageHeight * (2.0 / 3 * pageWidth / imageWidth));
+                    imageWidth =  (uint)(2.0 / 3 * pageWidth);
                 }
 
                 // Second cap: the vertical size may not exceed a quarter of pageHeight (198 pt). For
                 // example, 300 × 600 becomes 99 × 198.
-                if (imageWidth > (uint)(pageHeight / 4.0))
+                if (imageHeight > (uint)(pageHeight / 4.0))
                 {
-                    imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
-                    imageWidth = (uint)(0.25 * pageHeight);
+                    imageWidth = (uint)(imageWidth * (0.25 * pageHeight / imageHeight));
+                    imageHeight = (uint)(0.25 * pageHeight);
                 }
 
                 // The cursor is moved past the image before drawing, and that moved y is passed to
                 // AddImage. The part pictures use the same pattern (lastLine + height - 5).
-                yOffset += imageWidth + 20;
+                yOffset += imageHeight + 20;
 
                 if (yOffset > pageHeight - pageBottom)
                 {
@@ -652,14 +650,14 @@ namespace IxdaLin
                     ++pageNum;
                     // On a fresh page the image goes right below the top margin, at pageTop plus
                     // its height.
-                    yOffset = pageTop + imageWidth;
+                    yOffset = pageTop + imageHeight;
 
                     pdfGenerator.AddImage(pageNum, dtShts.Rows[0]["pic"].ToString(),
-                        xOffset, yOffset, imageHeight, imageWidth);
+                        xOffset, yOffset, imageWidth, imageHeight);
                 } else
                 {
                 pdfGenerator.AddImage(pageNum, dtShts.Rows[0]["pic"].ToString(),
-                    xOffset, yOffset, imageHeight, imageWidth);
+                    xOffset, yOffset, imageWidth, imageHeight);
                 }
 
                
@@ -792,13 +790,11 @@ namespace IxdaLin
             uint topOffset = 40, bottomOffset = 40, xOffset = 40;
             uint fontSize = 7, fontInCellOffset = 5;
 
-            // xCurrentOffset is passed in the yOffset slot and yCurrentOffset in the xOffset slot.
-            // Both start at 40, so the vertical cursor starts at topOffset and the left edge at
-            // 40.
-            uint xCurrentOffset = topOffset, yCurrentOffset = xOffset;
+            // Both start at 40: the vertical cursor at topOffset and the left edge at xOffset.
+            uint yCurrentOffset = topOffset, xCurrentOffset = xOffset;
             int pageNum = 1;
 
-            if (!MakePDFFromFWXMLBase(ref pdfGenerator, xmlFilePath, 0, ref pageNum, width, height, topOffset, bottomOffset, fontSize, fontInCellOffset, ref xCurrentOffset, ref yCurrentOffset, popMSG))
+            if (!MakePDFFromFWXMLBase(ref pdfGenerator, xmlFilePath, 0, ref pageNum, width, height, topOffset, bottomOffset, fontSize, fontInCellOffset, ref yCurrentOffset, ref xCurrentOffset, popMSG))
             {
                 if (popMSG) System.Windows.Forms.MessageBox.Show("Single Sheet - Call FWXMLBase failed.");
                 return false;
@@ -848,18 +844,18 @@ namespace IxdaLin
             uint topOffset = 40, bottomOffset = 40, xOffset = 40;
             uint fontSize = 7, fontInCellOffset = 5;
 
-            uint xCurrentOffset = topOffset, yCurrentOffset = xOffset;
+            uint yCurrentOffset = topOffset, xCurrentOffset = xOffset;
             int pageNum = 1;
 
             MakePDFFromFWJOBXML(ref pdfGenerator, mainXMLFilePath, ref pageNum, width, height, topOffset, bottomOffset,
-                             fontSize, fontInCellOffset, ref xCurrentOffset, ref yCurrentOffset, popMSG);
+                             fontSize, fontInCellOffset, ref yCurrentOffset, ref xCurrentOffset, popMSG);
 
             // i + 1 numbers the sheets, so none of them takes the stand-alone title form used for
             // 0.
             for (int i = 0; i < xmlFilePaths.Length; ++i)
             {
                 if (!MakePDFFromFWXMLBase(ref pdfGenerator, xmlFilePaths[i], i + 1, ref pageNum, width, height, topOffset, bottomOffset,
-                                         fontSize, fontInCellOffset, ref xCurrentOffset, ref yCurrentOffset, popMSG))
+                                         fontSize, fontInCellOffset, ref yCurrentOffset, ref xCurrentOffset, popMSG))
                 {
                     return false;
                 }
@@ -1157,38 +1153,38 @@ namespace IxdaLin
                 if (xmlUnits != null && File.Exists(strPath + xmlUnits.InnerText))
                 {
                     Bitmap newImage = new Bitmap(strPath + xmlUnits.InnerText);
-                    uint imageHeight, imageWidth;
-                    imageHeight = (uint)(newImage.Width);
-                    imageWidth = (uint)newImage.Height;
+                    uint imageWidth, imageHeight;
+                    imageWidth = (uint)(newImage.Width);
+                    imageHeight = (uint)newImage.Height;
                     newImage.Dispose();
 
-                    if (imageHeight > (uint)(pageWidth * 2.0 / 3))
+                    if (imageWidth > (uint)(pageWidth * 2.0 / 3))
                     {
-                        imageWidth = (uint)(imageWidth * (2.0 / 3 * pageWidth / imageHeight));
-                        imageHeight = (uint)(2.0 / 3 * pageWidth);
+                        imageHeight = (uint)(imageHeight * (2.0 / 3 * pageWidth / imageWidth));
+                        imageWidth = (uint)(2.0 / 3 * pageWidth);
                     }
 
-                    if (imageWidth > (uint)(pageHeight / 4.0))
+                    if (imageHeight > (uint)(pageHeight / 4.0))
                     {
-                        imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
-                        imageWidth = (uint)(0.25 * pageHeight);
+                        imageWidth = (uint)(imageWidth * (0.25 * pageHeight / imageHeight));
+                        imageHeight = (uint)(0.25 * pageHeight);
                     }
 
-                    yOffset += imageWidth + 20;
+                    yOffset += imageHeight + 20;
 
                     if (yOffset > pageHeight - pageBottom)
                     {
                         pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
                         ++pageNum;
-                        yOffset = pageTop + imageWidth;
+                        yOffset = pageTop + imageHeight;
 
                         pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
-                            xOffset, yOffset, imageHeight, imageWidth);
+                            xOffset, yOffset, imageWidth, imageHeight);
                     }
                     else
                     {
                         pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
-                            xOffset, yOffset, imageHeight, imageWidth);
+                            xOffset, yOffset, imageWidth, imageHeight);
                     }
                 }
 
@@ -1609,43 +1605,43 @@ namespace IxdaLin
                 // Add Sheet Image;
                 xmlUnits = xmlShtInfo.SelectSingleNode(@"./pic");
                 // The sheet picture element must exist; only the file itself is checked. The
-                // sizing matches the other image blocks: bitmap width into imageHeight, capped at
+                // sizing matches the other image blocks: bitmap width into imageWidth, capped at
                 // 408 and then at 198.
                 if (File.Exists(strPath + xmlUnits.InnerText))
                 {
                     Bitmap newImage = new Bitmap(strPath + xmlUnits.InnerText);
-                    uint imageHeight, imageWidth;
-                    imageHeight = (uint)(newImage.Width);
-                    imageWidth = (uint)newImage.Height;
+                    uint imageWidth, imageHeight;
+                    imageWidth = (uint)(newImage.Width);
+                    imageHeight = (uint)newImage.Height;
                     newImage.Dispose();
 
-                    if (imageHeight > (uint)(pageWidth * 2.0 / 3))
+                    if (imageWidth > (uint)(pageWidth * 2.0 / 3))
                     {
-                        imageWidth = (uint)(imageWidth * (2.0 / 3 * pageWidth / imageHeight));
-                        imageHeight = (uint)(2.0 / 3 * pageWidth);
+                        imageHeight = (uint)(imageHeight * (2.0 / 3 * pageWidth / imageWidth));
+                        imageWidth = (uint)(2.0 / 3 * pageWidth);
                     }
 
-                    if (imageWidth > (uint)(pageHeight / 4.0))
+                    if (imageHeight > (uint)(pageHeight / 4.0))
                     {
-                        imageHeight = (uint)(imageHeight * (0.25 * pageHeight / imageWidth));
-                        imageWidth = (uint)(0.25 * pageHeight);
+                        imageWidth = (uint)(imageWidth * (0.25 * pageHeight / imageHeight));
+                        imageHeight = (uint)(0.25 * pageHeight);
                     }
 
-                    yOffset += imageWidth + 20;
+                    yOffset += imageHeight + 20;
 
                     if (yOffset > pageHeight - pageBottom)
                     {
                         pdfGenerator.AddPage(pageWidth, pageHeight, 10, 10, 10, 10);
                         ++pageNum;
-                        yOffset = pageTop + imageWidth;
+                        yOffset = pageTop + imageHeight;
 
                         pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
-                            xOffset, yOffset, imageHeight, imageWidth);
+                            xOffset, yOffset, imageWidth, imageHeight);
                     }
                     else
                     {
                         pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
-                            xOffset, yOffset, imageHeight, imageWidth);
+                            xOffset, yOffset, imageWidth, imageHeight);
                     }
                 }
 
@@ -1755,10 +1751,10 @@ namespace IxdaLin
 
             // As in the other entry points, the vertical cursor starts at topOffset (40) via the
             // yOffset slot.
-            uint xCurrentOffset = topOffset, yCurrentOffset = xOffset;
+            uint yCurrentOffset = topOffset, xCurrentOffset = xOffset;
             int pageNum = 1;
 
-            if (!MakeNestJob(xmlFileName, ref pdfGenerator, ref pageNum, width, height, topOffset, bottomOffset, fontSize, fontInCellOffset, ref xCurrentOffset, ref yCurrentOffset, popMsg))
+            if (!MakeNestJob(xmlFileName, ref pdfGenerator, ref pageNum, width, height, topOffset, bottomOffset, fontSize, fontInCellOffset, ref yCurrentOffset, ref xCurrentOffset, popMsg))
             {
                 if (popMsg) MessageBox.Show("Next Nest - Call FWXMLBase failed.");
                 return false;
