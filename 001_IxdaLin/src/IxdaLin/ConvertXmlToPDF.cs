@@ -168,15 +168,15 @@ namespace IxdaLin
                 }
             }
 
-            string strPartsNames = "";
+            string strTotalParts = "";
             // All total_prts values are joined with spaces into one cell, leaving a trailing
             // space. If there are none, the cell is empty but the row is still printed.
             System.Xml.XmlNodeList xnList = n_paramsNode.SelectNodes("./prts_total/total_prts");
             foreach (System.Xml.XmlNode xnodeIt in xnList)
             {
-                strPartsNames += xnodeIt.InnerText + " ";
+                strTotalParts += xnodeIt.InnerText + " ";
             }
-            rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "TOTAL PARTS:", strPartsNames }));
+            rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "TOTAL PARTS:", strTotalParts }));
 
             // job_name is read without a null check, so n_params must contain it.
             System.Xml.XmlNode jobName = n_paramsNode.SelectSingleNode("job_name");
@@ -197,9 +197,9 @@ namespace IxdaLin
             }
 
 
-            // rowsAdded2 tracks the bottom of the next-operation block on its own, so the fit test
+            // headYOfset tracks the bottom of the next-operation block on its own, so the fit test
             // below checks it rather than yOffset.
-            uint rowsAdded2 = yOffset;
+            uint headYOfset = yOffset;
             string strNextOPInfo = "";
             uint intNextOPRows = 0;
 
@@ -213,10 +213,10 @@ namespace IxdaLin
 
                 // The row fits only if two more rows (24 points) stay above the bottom margin.
                 // Otherwise the pending rows are flushed and the row moves to a fresh page.
-                if (rowsAdded2 + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
+                if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
                 {
                     rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NEXT OPERATION:", nextOP.InnerText }));
-                    rowsAdded2 += (fontSize + fontInCellOffset);
+                    headYOfset += (fontSize + fontInCellOffset);
                 }
                 else
                 {
@@ -231,7 +231,7 @@ namespace IxdaLin
                     rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NEXT OPERATION:", nextOP.InnerText }));
                     strNextOPInfo = "";
                     yOffset = pageTop;
-                    rowsAdded2 = yOffset;
+                    headYOfset = yOffset;
                 }
 
 
@@ -289,13 +289,13 @@ namespace IxdaLin
             string strTableTitle = "PARAMETERS";
             // Units always come from the document root's n_params, not from the sheet node. This
             // lets sheet sections in the full report share one unit value.
-            System.Xml.XmlNode n_params = nodeIt.OwnerDocument.DocumentElement.SelectSingleNode("./n_params/units");
+            System.Xml.XmlNode valueNode = nodeIt.OwnerDocument.DocumentElement.SelectSingleNode("./n_params/units");
             // Each row goes through the same rule: add it if two more rows still fit, else flush
             // the collected rows with the current title, start a page, and continue with an empty
             // title so the heading is not repeated.
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "UNIT: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "UNIT: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -308,21 +308,21 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "UNIT: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "UNIT: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
             }
 
             //just print out the part params
-            n_params = nodeIt.SelectSingleNode("./sht_name");
-            if (n_params == null)
+            valueNode = nodeIt.SelectSingleNode("./sht_name");
+            if (valueNode == null)
             {
-                n_params = nodeIt.SelectSingleNode("./sheet_name");
+                valueNode = nodeIt.SelectSingleNode("./sheet_name");
             }
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "SHEET NAME: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "SHEET NAME: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -335,20 +335,20 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "SHEET NAME: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "SHEET NAME: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
             }
 
-            n_params = nodeIt.SelectSingleNode("./prog");
-            if (n_params == null)
+            valueNode = nodeIt.SelectSingleNode("./prog");
+            if (valueNode == null)
             {
-                n_params = nodeIt.SelectSingleNode("./n_params/program");
+                valueNode = nodeIt.SelectSingleNode("./n_params/program");
             }
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "PROGRAM: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "PROGRAM: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -361,20 +361,20 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "PROGRAM: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "PROGRAM: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
             }
 
-            n_params = nodeIt.SelectSingleNode("./mac");
-            if (n_params == null)
+            valueNode = nodeIt.SelectSingleNode("./mac");
+            if (valueNode == null)
             {
-                n_params = nodeIt.SelectSingleNode("./n_params/machine");
+                valueNode = nodeIt.SelectSingleNode("./n_params/machine");
             }
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "MACHINE: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "MACHINE: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -387,20 +387,20 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "MACHINE: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "MACHINE: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
             }
 
-            n_params = nodeIt.SelectSingleNode("./sht_comment");
-            if (n_params == null)
+            valueNode = nodeIt.SelectSingleNode("./sht_comment");
+            if (valueNode == null)
             {
-                n_params = nodeIt.SelectSingleNode("./n_params/sht_comment");
+                valueNode = nodeIt.SelectSingleNode("./n_params/sht_comment");
             }
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "COMMENT: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "COMMENT: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -413,7 +413,7 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "COMMENT: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "COMMENT: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
@@ -437,16 +437,16 @@ namespace IxdaLin
             yOffset += (fontSize + fontInCellOffset) / 2;
 
 
-            n_params = nodeIt.SelectSingleNode("./ncfile_name");
-            if (n_params == null)
+            valueNode = nodeIt.SelectSingleNode("./ncfile_name");
+            if (valueNode == null)
             {
-                n_params = nodeIt.SelectSingleNode("./n_params/ncfile_name");
+                valueNode = nodeIt.SelectSingleNode("./n_params/ncfile_name");
             }
             // headYOfset is not reset after the table above is drawn. The check therefore still
             // measures from the bottom of the earlier rows.
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NC FILE NAME: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NC FILE NAME: ", valueNode.InnerText }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -459,7 +459,7 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NC FILE NAME: ", n_params.InnerText }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "NC FILE NAME: ", valueNode.InnerText }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
@@ -567,7 +567,7 @@ namespace IxdaLin
             string strMatType = "";
             string strSheetArea = "";
             string strPartArea = "";
-            string sthThickness = "";
+            string strThickness = "";
             string strCutArea = "";
 
             // Two element names are accepted for most fields because sheet nodes and NC-report
@@ -601,7 +601,7 @@ namespace IxdaLin
                 }
                 else if (xmlNode.Name == "thickness")
                 {
-                    sthThickness = xmlNode.InnerText;
+                    strThickness = xmlNode.InnerText;
                 }
                 else if (xmlNode.Name == "cutarea" || xmlNode.Name == "cut_area")
                 {
@@ -677,7 +677,7 @@ namespace IxdaLin
 
             if (headYOfset + (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "THICKNESS: ", sthThickness, "CUT AREA: ", strCutArea }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "THICKNESS: ", strThickness, "CUT AREA: ", strCutArea }));
                 headYOfset += (fontSize + fontInCellOffset);
             }
             else
@@ -690,7 +690,7 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "THICKNESS: ", sthThickness, "CUT AREA: ", strCutArea }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "THICKNESS: ", strThickness, "CUT AREA: ", strCutArea }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
@@ -854,7 +854,7 @@ namespace IxdaLin
                 int otherRowIndex = (partsAdded % 2 == 1) ? (partsAdded - 1) : (partsAdded - 2);
                 int currentRowIndex = (partsAdded % 2 == 1) ? (partsAdded) : (partsAdded - 1);
                 int prt_wo_route_max = 0;
-                int myCheck = 0;
+                int prt_wo_max = 0;
 
                 // The last part of an odd count has no partner in its band, so only its own
                 // wrapped lines are used.
@@ -862,11 +862,11 @@ namespace IxdaLin
                 {
                     // The WO, router and comment fields each take one line, or two when they wrap.
                     // Any further wrapped lines are not printed.
-                    myCheck = (strPrtWO[partsAdded - 1].Length > 1) ? 2 : 1;
+                    prt_wo_max = (strPrtWO[partsAdded - 1].Length > 1) ? 2 : 1;
                 }
                 else
                 {
-                    myCheck = Math.Max(strPrtWO[otherRowIndex].Length, strPrtWO[currentRowIndex].Length) > 1 ? 2 : 1;
+                    prt_wo_max = Math.Max(strPrtWO[otherRowIndex].Length, strPrtWO[currentRowIndex].Length) > 1 ? 2 : 1;
                 }
 
                 if (partsAdded == nodeList.Count)
@@ -891,7 +891,7 @@ namespace IxdaLin
                 // The left column's comment lines must also cover the WO and router lines in the
                 // right column, which start at row 9. For example, WO 2 lines and router 1 line
                 // give 2 + 1 − 1 = 2.
-                int maxCommentNeeds = Math.Max(comment_needs_max, myCheck + prt_wo_route_max - 1);
+                int maxCommentNeeds = Math.Max(comment_needs_max, prt_wo_max + prt_wo_route_max - 1);
 
                 // Lines beyond the default ten: extra name lines plus extra comment lines. Each
                 // one shrinks the line pitch below.
@@ -976,12 +976,12 @@ namespace IxdaLin
                     {
                         pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtWOEx, Align.LeftAlign, "T1");
-                        if (--myCheck <= 0)
+                        if (--prt_wo_max <= 0)
                         {
                             break;
                         }
                     }
-                    while (myCheck-- > 0)
+                    while (prt_wo_max-- > 0)
                     {
                         pdfGenerator.AddText(pageNum, xOffset + line1Width + 5, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
@@ -1061,12 +1061,12 @@ namespace IxdaLin
                     {
                         pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, strPrtWOEx, Align.LeftAlign, "T1");
-                        if (--myCheck <= 0)
+                        if (--prt_wo_max <= 0)
                         {
                             break;
                         }
                     }
-                    while (myCheck-- > 0)
+                    while (prt_wo_max-- > 0)
                     {
                         pdfGenerator.AddText(pageNum, char2Offset + 5 + line1Width, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
                             Color.White, Color.Black, fontSize - 2, String.Empty, Align.LeftAlign, "T1");
@@ -1172,8 +1172,8 @@ namespace IxdaLin
             string schedule_fn = GetChildNoeText(rootNode, "stk_sht_BarCode");
             uint w = 0;
             uint h = 0;
-            bool bol = GetImagePixelSize(schedule_fn, ref w, ref h);
-            if (bol)
+            bool hasImage = GetImagePixelSize(schedule_fn, ref w, ref h);
+            if (hasImage)
             {
                 // Barcode images are treated as points at one pixel each, capped at 288 by 20
                 // (four inches wide). When loading fails, w and h keep their earlier values.
@@ -1190,7 +1190,7 @@ namespace IxdaLin
             IncreaseYOffset(ref yOffset, ref pageNum, 30, false);
             // The name text is drawn in white.
             pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "SCHEDULE NAME: " + GetChildNoeText(rootNode, "stk_layout_name"), Align.LeftAlign, "T1");
-            if (bol)
+            if (hasImage)
             {
                 // The image is placed after moving down by its height, so yOffset is the image's
                 // bottom edge when AddImage is called.
@@ -1200,8 +1200,8 @@ namespace IxdaLin
 
             //add sheet layout name
             string program_fn = GetChildNoeText(rootNode, "stk_pro_BarCode");
-            bol = GetImagePixelSize(program_fn, ref w, ref h);
-            if (bol)
+            hasImage = GetImagePixelSize(program_fn, ref w, ref h);
+            if (hasImage)
             {
                 if (w > 72 * 4) w = 72 * 4;
                 if (h > 20) h = 20;
@@ -1210,15 +1210,15 @@ namespace IxdaLin
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + h + 10, true);
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + 10, false);
             pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "PROGRAM NAME: " + GetChildNoeText(rootNode, "stk_pro_name"), Align.LeftAlign, "T1");
-            if (bol)
+            if (hasImage)
             {
                 IncreaseYOffset(ref yOffset, ref pageNum, h, false);
                 pdfGenerator.AddImage(pageNum, program_fn, xOffset, yOffset, w, h);
             }
 
             //add machine name
-            string myMachine_fn = GetChildNoeText(rootNode, "stk_mac_BarCode");
-            bol = GetImagePixelSize(myMachine_fn, ref w, ref h);
+            string machine_fn = GetChildNoeText(rootNode, "stk_mac_BarCode");
+            hasImage = GetImagePixelSize(machine_fn, ref w, ref h);
             // The machine barcode keeps its aspect ratio when shrunk to 20 points high. For
             // example, 200 by 40 becomes 100 by 20. If loading failed, w and h still hold the
             // program barcode's size.
@@ -1231,10 +1231,10 @@ namespace IxdaLin
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + h + 10, true);
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + 10, false);
             pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "MACHINE NAME: " + GetChildNoeText(rootNode, "stk_mac_name"), Align.LeftAlign, "T1");
-            if (bol)
+            if (hasImage)
             {
                 IncreaseYOffset(ref yOffset, ref pageNum, h, false);
-                pdfGenerator.AddImage(pageNum, myMachine_fn, xOffset, yOffset, w, h);
+                pdfGenerator.AddImage(pageNum, machine_fn, xOffset, yOffset, w, h);
             }
 
             System.Xml.XmlNode rootNode2 = nodeIt;
@@ -1257,11 +1257,11 @@ namespace IxdaLin
                 if (atrItem != null)
                     tmpTitleEx = atrItem.Value;
 
-                string em_fn = xmlNode.InnerText;
+                string pic_fn = xmlNode.InnerText;
                 // Stack pictures use their print size from the DPI, not their pixel count, and are
                 // scaled down to page width keeping the aspect ratio. For example, 800 by 400
                 // points becomes 612 by 306.
-                bol = GetImagePrintSize(em_fn, ref w, ref h);
+                hasImage = GetImagePrintSize(pic_fn, ref w, ref h);
                 if (w > pageWidth)
                 {
                     h = (uint)(((Single)pageWidth / w) * h);
@@ -1277,11 +1277,11 @@ namespace IxdaLin
                     pdfGenerator.AddText(pageNum, pageWidth / 2, yOffset, Color.White, Color.Black, fontSize, "Table " + tmpTitleEx, Align.CenterAlign, "T1");
                 }
                 
-                if (bol)
+                if (hasImage)
                 {
                     IncreaseYOffset(ref yOffset, ref pageNum, h, false);
                     // The picture is centred horizontally.
-                    pdfGenerator.AddImage(pageNum, em_fn, (pageWidth - w) / 2, yOffset, w, h);
+                    pdfGenerator.AddImage(pageNum, pic_fn, (pageWidth - w) / 2, yOffset, w, h);
                 }
             }
             return true;
@@ -1690,14 +1690,14 @@ namespace IxdaLin
                 {
                     uint evalRows = 1;
 
-                    string strCol3Test = GetChildNoeText(nodeItem, "tool_type", "");
+                    string strToolType = GetChildNoeText(nodeItem, "tool_type", "");
                     // Estimates how many lines a row will wrap to from its text length: about 24
                     // characters fit in the type column and 19 in the size column. For example, a
                     // 50-character type needs 3 rows. Empty text gives 0 rows, so such a row adds
                     // no height to the estimate.
-                    uint colNeeds = (uint)Math.Ceiling(strCol3Test.Length / (24.0));
-                    string strCol5Test = GetChildNoeText(nodeItem, "tool_size", "");
-                    uint colNeeds2 = (uint)Math.Ceiling(strCol5Test.Length / (19.0));
+                    uint colNeeds = (uint)Math.Ceiling(strToolType.Length / (24.0));
+                    string strToolSize = GetChildNoeText(nodeItem, "tool_size", "");
+                    uint colNeeds2 = (uint)Math.Ceiling(strToolSize.Length / (19.0));
                     evalRows = Math.Max(colNeeds, colNeeds2);
 
                     headYOfset += evalRows * (fontSize + fontInCellOffset);
@@ -1817,10 +1817,10 @@ namespace IxdaLin
                 {
                     uint availRows = 1;
 
-                    string strCol3Test = GetChildNoeText(nodeItem, "totaltool_type", "");
-                    uint colNeeds = (uint)Math.Ceiling(strCol3Test.Length / (24.0));
-                    string strCol5Test = GetChildNoeText(nodeItem, "totaltool_size", "");
-                    uint colNeeds2 = (uint)Math.Ceiling(strCol5Test.Length / (19.0));
+                    string strToolType = GetChildNoeText(nodeItem, "totaltool_type", "");
+                    uint colNeeds = (uint)Math.Ceiling(strToolType.Length / (24.0));
+                    string strToolSize = GetChildNoeText(nodeItem, "totaltool_size", "");
+                    uint colNeeds2 = (uint)Math.Ceiling(strToolSize.Length / (19.0));
                     availRows = Math.Max(colNeeds, colNeeds2);
 
                     headYOfset += (availRows) * (fontSize + fontInCellOffset);
@@ -1863,14 +1863,14 @@ namespace IxdaLin
 
             uint w = 0;
             uint h = 0;
-            bool bol = false;
+            bool hasImage = false;
 
             //Add the pictures first
             System.Xml.XmlNodeList items = nodeIt.SelectNodes("stkpic");
             foreach (System.Xml.XmlNode xmlNode in items)
             {
-                string em_fn = xmlNode.InnerText;
-                bol = GetImagePrintSize(em_fn, ref w, ref h);
+                string pic_fn = xmlNode.InnerText;
+                hasImage = GetImagePrintSize(pic_fn, ref w, ref h);
                 if (w > pageWidth)
                 {
                     h = (uint)(((Single)pageWidth / w) * h);
@@ -1878,10 +1878,10 @@ namespace IxdaLin
                 }
 
                 IncreaseYOffset(ref yOffset, ref pageNum, h + 10, true);
-                if (bol)
+                if (hasImage)
                 {
                     IncreaseYOffset(ref yOffset, ref pageNum, h, false);
-                    pdfGenerator.AddImage(pageNum, em_fn, (pageWidth - w) / 2, yOffset, w, h);
+                    pdfGenerator.AddImage(pageNum, pic_fn, (pageWidth - w) / 2, yOffset, w, h);
                 }
             }
             return true;
@@ -2473,9 +2473,9 @@ namespace IxdaLin
         {
             try
             {
-                FormPartBarcode tmpcodeBarEx = new FormPartBarcode();
-                tmpcodeBarEx.SetXmlJobName(xmlFileName);
-                tmpcodeBarEx.Show();
+                FormPartBarcode barcodeForm = new FormPartBarcode();
+                barcodeForm.SetXmlJobName(xmlFileName);
+                barcodeForm.Show();
             }
             catch (Exception)
             {
@@ -2847,14 +2847,14 @@ namespace IxdaLin
             try
             {
                 //this loads xml file
-                XmlDocument pocRoot = new XmlDocument();
-                pocRoot.Load(xmlFileName);
+                XmlDocument reportDoc = new XmlDocument();
+                reportDoc.Load(xmlFileName);
 
                 //check xml-styles
                 int styleIndex = 0;
                 // Only the first xml-stylesheet instruction is looked at. An unknown href leaves
                 // styleIndex at 0, and then only the empty first page is written.
-                foreach (XmlNode node in pocRoot.ChildNodes)
+                foreach (XmlNode node in reportDoc.ChildNodes)
                 {
                     if (node.NodeType == XmlNodeType.ProcessingInstruction && node.Name == "xml-stylesheet")
                     {
@@ -2881,7 +2881,7 @@ namespace IxdaLin
 				// RptType is optional; only a report that gives 0 has its PDF removed again below. A
 				// non-numeric value throws and ends the conversion.
 				int repTy = -1;
-                foreach (XmlAttribute attr in pocRoot.DocumentElement.Attributes)
+                foreach (XmlAttribute attr in reportDoc.DocumentElement.Attributes)
                 {
                     if(attr.Name == "RptType")
                     	  repTy = int.Parse(attr.Value);
@@ -2889,7 +2889,7 @@ namespace IxdaLin
 
                 if (styleIndex == 2)
                 {
-                    this.hasStackSummary = null != pocRoot.SelectSingleNode("/report/stk_summary");
+                    this.hasStackSummary = null != reportDoc.SelectSingleNode("/report/stk_summary");
                 }
 
                 // Keeps the folder with its trailing backslash, for example "C:\jobs\". Relative
@@ -2899,7 +2899,7 @@ namespace IxdaLin
                 string pdfFileName = xmlFileName.Substring(0, xmlFileName.Length - 3) + "pdf";
 
                 //if this is a barcode xml file
-                System.Xml.XmlNode node2 = pocRoot.SelectSingleNode("//shts");
+                System.Xml.XmlNode node2 = reportDoc.SelectSingleNode("//shts");
                 // A report with no shts element anywhere is treated as a barcode-only file. This
                 // overrides any style found above and uses tighter margins.
                 if (node2 == null)
@@ -2927,54 +2927,54 @@ namespace IxdaLin
 
                 if (styleIndex == 3)
                 {
-                    MakeTimeStamp(pocRoot.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeJobName(pocRoot.DocumentElement.SelectSingleNode("./job_name"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeNestingParameters(pocRoot.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeSheets(pocRoot.DocumentElement.SelectSingleNode("./shts"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeTotalTools(pocRoot.DocumentElement.SelectSingleNode("./totaltools"), ref pageNum, ref yOffset, ref xOffset);
-                    MakePartsLabel(pocRoot.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
+                    MakeTimeStamp(reportDoc.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeJobName(reportDoc.DocumentElement.SelectSingleNode("./job_name"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeNestingParameters(reportDoc.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeSheets(reportDoc.DocumentElement.SelectSingleNode("./shts"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeTotalTools(reportDoc.DocumentElement.SelectSingleNode("./totaltools"), ref pageNum, ref yOffset, ref xOffset);
+                    MakePartsLabel(reportDoc.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
                 }
                 else if (styleIndex == 2)
                 {
-                    MakeTimeStamp(pocRoot.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeJobName(pocRoot.DocumentElement.SelectSingleNode("./job_name"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeNestingParameters(pocRoot.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeSheets(pocRoot.DocumentElement.SelectSingleNode("./shts"), ref pageNum, ref yOffset, ref xOffset);
-                    MakeTotalTools(pocRoot.DocumentElement.SelectSingleNode("./totaltools"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeTimeStamp(reportDoc.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeJobName(reportDoc.DocumentElement.SelectSingleNode("./job_name"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeNestingParameters(reportDoc.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeSheets(reportDoc.DocumentElement.SelectSingleNode("./shts"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeTotalTools(reportDoc.DocumentElement.SelectSingleNode("./totaltools"), ref pageNum, ref yOffset, ref xOffset);
 
                     if (this.hasStackSummary)
                     {
-                        MakeStackSummary(pocRoot.DocumentElement.SelectSingleNode("./stk_summary"), ref pageNum, ref yOffset, ref xOffset);
+                        MakeStackSummary(reportDoc.DocumentElement.SelectSingleNode("./stk_summary"), ref pageNum, ref yOffset, ref xOffset);
                     }
 
                     //labels added 
-                    MakePartsLabel(pocRoot.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
+                    MakePartsLabel(reportDoc.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
                 }
                 else if (styleIndex == 1)	//for NC file report
                 {
-                    System.Xml.XmlNode sheetNode = pocRoot.DocumentElement.SelectSingleNode("./shts");
-                    MakeTimeStamp(pocRoot.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
-                    string strSheetTitle = "SHEET NAME: " + pocRoot.DocumentElement.SelectSingleNode("./sheet_name").InnerText;
+                    System.Xml.XmlNode sheetNode = reportDoc.DocumentElement.SelectSingleNode("./shts");
+                    MakeTimeStamp(reportDoc.DocumentElement.SelectSingleNode("./report_date"), ref pageNum, ref yOffset, ref xOffset);
+                    string strSheetTitle = "SHEET NAME: " + reportDoc.DocumentElement.SelectSingleNode("./sheet_name").InnerText;
                     pdfGenerator.AddText(pageNum, pageWidth / 2, yOffset, Color.White, Color.Black, 10, strSheetTitle, Align.CenterAlign, "T3");
-                    MakeSheetParameters(pocRoot.DocumentElement, ref pageNum, ref yOffset, ref xOffset, 1);
-                    MakeLayoutInformation(pocRoot.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeSheetParameters(reportDoc.DocumentElement, ref pageNum, ref yOffset, ref xOffset, 1);
+                    MakeLayoutInformation(reportDoc.DocumentElement.SelectSingleNode("./n_params"), ref pageNum, ref yOffset, ref xOffset);
                     MakePartsInformation(sheetNode, ref pageNum, ref yOffset, ref xOffset);
 
                     MakeSheetPicture(sheetNode, strSheetTitle, ref pageNum, ref yOffset, ref xOffset);
 
-                    MakeSheetStackInformation(pocRoot.DocumentElement, 1, ref pageNum, ref yOffset, ref xOffset);
-                    MakePalletsStackInformation(pocRoot.DocumentElement.SelectSingleNode("./stk_pallets_info"), ref pageNum, ref yOffset, ref xOffset);
-                    MakePartsStackInformation(pocRoot.DocumentElement.SelectSingleNode("./stk_prts_info"), ref pageNum, ref yOffset, ref xOffset);
+                    MakeSheetStackInformation(reportDoc.DocumentElement, 1, ref pageNum, ref yOffset, ref xOffset);
+                    MakePalletsStackInformation(reportDoc.DocumentElement.SelectSingleNode("./stk_pallets_info"), ref pageNum, ref yOffset, ref xOffset);
+                    MakePartsStackInformation(reportDoc.DocumentElement.SelectSingleNode("./stk_prts_info"), ref pageNum, ref yOffset, ref xOffset);
 
                     MakeToolInfo(sheetNode, ref pageNum, ref yOffset, ref xOffset);
 
                     //labels added
-                    MakePartsLabel(pocRoot.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
+                    MakePartsLabel(reportDoc.DocumentElement, ref pageNum, ref yOffset, ref xOffset, true);
                 }
                 else if (styleIndex == 4)
                 {
                     //just add labels; for BarCode Only
-                    MakePartsLabel(pocRoot.DocumentElement, ref pageNum, ref yOffset, ref xOffset, false);
+                    MakePartsLabel(reportDoc.DocumentElement, ref pageNum, ref yOffset, ref xOffset, false);
                 }
 
 				//xOffset,yOffset isn't used here.
