@@ -44,7 +44,7 @@ namespace IxdaLin
             yOffset += 20;
             Align[] aligns = { Align.LeftAlign, Align.LeftAlign };
             List<TextTableRow> list = new List<TextTableRow>() { };
-            String strShtSize;
+            String strTotalParts;
 
             string strTitle = "NESTING PARAMETERS";
             list.Add(new TextTableRow(true, fontSize, "T1", aligns,
@@ -56,15 +56,15 @@ namespace IxdaLin
             list.Add(new TextTableRow(true, fontSize, "T1", aligns,
                                         new string[] { "CONNECTING DISTANCE:", ds.Tables["n_params"].Rows[0]["conn_dis"].ToString() }));
 
-            strShtSize = "";
+            strTotalParts = "";
             // All "total_prts" values are joined with a trailing space each, for example "12 4 "
             // for two rows. No rows gives an empty cell.
             foreach (DataRow dr in ds.Tables["prts_total"].Rows)
             {
-                strShtSize += dr["total_prts"].ToString() + " ";
+                strTotalParts += dr["total_prts"].ToString() + " ";
             }
             list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                        new string[] { "TOTAL PARTS:", strShtSize }));
+                                        new string[] { "TOTAL PARTS:", strTotalParts }));
 
             // Column widths 150 + 350 = 500 pt. From x = 40 on a 612 pt page, the table ends at
             // 540.
@@ -950,7 +950,7 @@ namespace IxdaLin
             // The same array is passed to DeleteXMLJPGFiles, which uses its length to decide where
             // the sheet pictures are listed.
             string[] shtXMLFilePath = IsMultipleReportXML(xmlFileName);
-            bool flag = true;
+            bool succeeded = true;
 
             if (shtXMLFilePath.Length > 0)
             {
@@ -960,11 +960,11 @@ namespace IxdaLin
                     {
                         DeleteXMLJPGFiles(xmlFileName, shtXMLFilePath);
                     }
-                    flag = true;
+                    succeeded = true;
                 }
                 else
                 {
-                    flag = false;
+                    succeeded = false;
                 }
             }
             else if (MakePDFFromSingleFWXML(xmlFileName, popMSG))
@@ -973,13 +973,13 @@ namespace IxdaLin
                 {
                     DeleteXMLJPGFiles(xmlFileName, shtXMLFilePath);
                 }
-                flag = true;
+                succeeded = true;
             } else
             {
-                flag = false;
+                succeeded = false;
             }
 
-            return flag;
+            return succeeded;
         }
 
 
@@ -1107,16 +1107,16 @@ namespace IxdaLin
                                         new string[] { "CONNECTING DISTANCE:", tmpNode.InnerText }));
                 }
             }
-            string strShtSize = @"";
+            string strTotalParts = @"";
             // Every total_prts value under n_params/prts_total is joined with a trailing space.
             // None gives an empty cell.
             XmlNodeList contextList = xmlRoot.SelectNodes(@"./n_params/prts_total/total_prts");
             foreach (XmlNode pitemNode in contextList)
             {
-                strShtSize = strShtSize + pitemNode.InnerText + " ";
+                strTotalParts = strTotalParts + pitemNode.InnerText + " ";
             }
             list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                        new string[] { "TOTAL PARTS:", strShtSize }));
+                                        new string[] { "TOTAL PARTS:", strTotalParts }));
 
             uint ttLines = pdfGenerator.AddTextTable(pageNum, xOffset, yOffset, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize,
                                                     new TableParams(2, fontSize + fontInCellOffset, new uint[] { 150, 350 }),
@@ -1128,7 +1128,7 @@ namespace IxdaLin
 
             XmlNodeList xmlShtInfos = xmlRoot.SelectNodes(@"./shts/sht_info");
             int nNum = 0;
-            XmlNode xmlUnits = null;
+            XmlNode xmlValue = null;
             foreach (XmlNode xmlShtInfo in xmlShtInfos)
             {
                 ++nNum;
@@ -1149,10 +1149,10 @@ namespace IxdaLin
 
                 // The barcode is optional and is drawn only if the element exists and the file is
                 // found next to the XML. It is scaled by the same two caps as the sheet picture.
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./sht_barcode");
-                if (xmlUnits != null && File.Exists(strPath + xmlUnits.InnerText))
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./sht_barcode");
+                if (xmlValue != null && File.Exists(strPath + xmlValue.InnerText))
                 {
-                    Bitmap newImage = new Bitmap(strPath + xmlUnits.InnerText);
+                    Bitmap newImage = new Bitmap(strPath + xmlValue.InnerText);
                     uint imageWidth, imageHeight;
                     imageWidth = (uint)(newImage.Width);
                     imageHeight = (uint)newImage.Height;
@@ -1178,12 +1178,12 @@ namespace IxdaLin
                         ++pageNum;
                         yOffset = pageTop + imageHeight;
 
-                        pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
+                        pdfGenerator.AddImage(pageNum, strPath + xmlValue.InnerText,
                             xOffset, yOffset, imageWidth, imageHeight);
                     }
                     else
                     {
-                        pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
+                        pdfGenerator.AddImage(pageNum, strPath + xmlValue.InnerText,
                             xOffset, yOffset, imageWidth, imageHeight);
                     }
                 }
@@ -1204,13 +1204,13 @@ namespace IxdaLin
                 lastLine = yOffset;
                 // The unit comes from the job-level n_params, not from the sheet, so every sheet
                 // shows the same unit.
-                xmlUnits = xmlRoot.SelectSingleNode(@"./n_params/units");
+                xmlValue = xmlRoot.SelectSingleNode(@"./n_params/units");
                 // The same two-row fit test as in MakePDFFromFWXMLBase: the row plus one more must
                 // end above pageHeight - pageBottom.
                 if (lastLine + fontSize * 2 + fontInCellOffset * 2 < pageHeight - pageBottom)
                 {
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                        new string[] { "UNIT: ", xmlUnits.InnerText }));
+                                        new string[] { "UNIT: ", xmlValue.InnerText }));
                     lastLine += fontSize + fontInCellOffset;
                 }
                 else
@@ -1222,18 +1222,18 @@ namespace IxdaLin
                     ++pageNum;
                     list.Clear();
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "UNIT: ", xmlUnits.InnerText }));
+                                            new string[] { "UNIT: ", xmlValue.InnerText }));
                     strTitle = "";
                     yOffset = pageTop;
                     lastLine = yOffset;
                 }
 
 
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./sht_name");
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./sht_name");
                 if (lastLine + fontSize * 2 + fontInCellOffset * 2 < pageHeight - pageBottom)
                 {
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "SHEET FILE PATH: ", xmlUnits.InnerText }));
+                                            new string[] { "SHEET FILE PATH: ", xmlValue.InnerText }));
                     lastLine += fontSize + fontInCellOffset;
                 }
                 else
@@ -1245,18 +1245,18 @@ namespace IxdaLin
                     ++pageNum;
                     list.Clear();
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "SHEET FILE PATH: ", xmlUnits.InnerText }));
+                                            new string[] { "SHEET FILE PATH: ", xmlValue.InnerText }));
                     strTitle = "";
                     yOffset = pageTop;
                     lastLine = yOffset;
                 }
 
 
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./prog");
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./prog");
                 if (lastLine + fontSize * 2 + fontInCellOffset * 2 < pageHeight - pageBottom)
                 {
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "PROGRAM: ", xmlUnits.InnerText }));
+                                            new string[] { "PROGRAM: ", xmlValue.InnerText }));
                     lastLine += fontSize + fontInCellOffset;
                 }
                 else
@@ -1268,17 +1268,17 @@ namespace IxdaLin
                     ++pageNum;
                     list.Clear();
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "PROGRAM: ", xmlUnits.InnerText }));
+                                            new string[] { "PROGRAM: ", xmlValue.InnerText }));
                     strTitle = "";
                     yOffset = pageTop;
                     lastLine = yOffset;
                 }
 
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./mac");
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./mac");
                 if (lastLine + fontSize * 2 + fontInCellOffset * 2 < pageHeight - pageBottom)
                 {
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "MACHINE: ", xmlUnits.InnerText }));
+                                            new string[] { "MACHINE: ", xmlValue.InnerText }));
                     lastLine += fontSize + fontInCellOffset;
                 }
                 else
@@ -1290,7 +1290,7 @@ namespace IxdaLin
                     ++pageNum;
                     list.Clear();
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                            new string[] { "MACHINE: ", xmlUnits.InnerText }));
+                                            new string[] { "MACHINE: ", xmlValue.InnerText }));
                     strTitle = "";
                     yOffset = pageTop;
                     lastLine = yOffset;
@@ -1422,10 +1422,10 @@ namespace IxdaLin
                     }
                 }
 
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./no_shts");
-                if (xmlUnits != null)
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./no_shts");
+                if (xmlValue != null)
                 {
-                    strShtCount = xmlUnits.InnerText;
+                    strShtCount = xmlValue.InnerText;
                 }
 
 
@@ -1603,13 +1603,13 @@ namespace IxdaLin
                 list.Clear();
 
                 // Add Sheet Image;
-                xmlUnits = xmlShtInfo.SelectSingleNode(@"./pic");
+                xmlValue = xmlShtInfo.SelectSingleNode(@"./pic");
                 // The sheet picture element must exist; only the file itself is checked. The
                 // sizing matches the other image blocks: bitmap width into imageWidth, capped at
                 // 408 and then at 198.
-                if (File.Exists(strPath + xmlUnits.InnerText))
+                if (File.Exists(strPath + xmlValue.InnerText))
                 {
-                    Bitmap newImage = new Bitmap(strPath + xmlUnits.InnerText);
+                    Bitmap newImage = new Bitmap(strPath + xmlValue.InnerText);
                     uint imageWidth, imageHeight;
                     imageWidth = (uint)(newImage.Width);
                     imageHeight = (uint)newImage.Height;
@@ -1635,12 +1635,12 @@ namespace IxdaLin
                         ++pageNum;
                         yOffset = pageTop + imageHeight;
 
-                        pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
+                        pdfGenerator.AddImage(pageNum, strPath + xmlValue.InnerText,
                             xOffset, yOffset, imageWidth, imageHeight);
                     }
                     else
                     {
-                        pdfGenerator.AddImage(pageNum, strPath + xmlUnits.InnerText,
+                        pdfGenerator.AddImage(pageNum, strPath + xmlValue.InnerText,
                             xOffset, yOffset, imageWidth, imageHeight);
                     }
                 }
