@@ -27,15 +27,15 @@ namespace IxdaLin
         {
             try
             {
-                ConvertXmlToPDF test = new ConvertXmlToPDF();
+                ConvertXmlToPDF converter = new ConvertXmlToPDF();
 
                 // The path comes from the last accepted browse and stays null until a file has
                 // been picked.
-                if (test.MakePDF(this.mainFileName, false, true))
+                if (converter.MakePDF(this.mainFileName, false, true))
                 {
                     if (this.checkBoxDeleteFiles.Checked)
                     {
-                        test.DeleteXmlJobFile(this.mainFileName, false);
+                        converter.DeleteXmlJobFile(this.mainFileName, false);
                     }
                     MessageBox.Show("Converting succeeded!");
                 }

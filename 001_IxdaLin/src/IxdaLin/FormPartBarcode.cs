@@ -28,7 +28,7 @@ namespace IxdaLin
 		private bool AppendMode = true;
 		// 스텍생산 적용
 		private string sheetName = "";
-		private string programeName = "";
+		private string programName = "";
 		private string machineName = "";
 		// 다음공정 적용
 		private string nextOperation = "";
@@ -288,7 +288,7 @@ namespace IxdaLin
 						}
 						else if (node2.Name == "stk_pro_name")
 						{
-							programeName = node2.InnerText;
+							programName = node2.InnerText;
 						}
 						else if (node2.Name == "stk_mac_name")
 						{
@@ -663,23 +663,23 @@ namespace IxdaLin
 								if (wind != null)
 								{
 									wind.Visible = true;
-									foreach (XmlAttribute colorAttributeX in node1.Attributes)
+									foreach (XmlAttribute labelAttribute in node1.Attributes)
 									{
 										// Each listed attribute overrides the designer layout. A
 										// bad number ends the whole read in the same way.
-										if (colorAttributeX.Name == "x")
-											wind.Left = int.Parse(colorAttributeX.InnerText);
-										else if (colorAttributeX.Name == "y")
-											wind.Top = int.Parse(colorAttributeX.InnerText);
-										else if (colorAttributeX.Name == "width")
-											wind.Width = int.Parse(colorAttributeX.InnerText);
-										else if (colorAttributeX.Name == "height")
-											wind.Height = int.Parse(colorAttributeX.InnerText);
-										else if (colorAttributeX.Name == "value" && colorAttributeX.InnerText != "")
+										if (labelAttribute.Name == "x")
+											wind.Left = int.Parse(labelAttribute.InnerText);
+										else if (labelAttribute.Name == "y")
+											wind.Top = int.Parse(labelAttribute.InnerText);
+										else if (labelAttribute.Name == "width")
+											wind.Width = int.Parse(labelAttribute.InnerText);
+										else if (labelAttribute.Name == "height")
+											wind.Height = int.Parse(labelAttribute.InnerText);
+										else if (labelAttribute.Name == "value" && labelAttribute.InnerText != "")
 										{
 											if (wind is Label)
 											{
-												wind.Text = colorAttributeX.InnerText;
+												wind.Text = labelAttribute.InnerText;
 											}
 											else if (wind is PictureBox) 
 											{
@@ -687,7 +687,7 @@ namespace IxdaLin
 												pictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
 												// For pictures, "value" is an image path that is
 												// loaded and stretched to fill the box.
-												pictureBox.Load(colorAttributeX.InnerText);
+												pictureBox.Load(labelAttribute.InnerText);
 											}
 										}										
 									}
@@ -705,9 +705,9 @@ namespace IxdaLin
 			{
 				SaveStringToBitmap(XmlJobPath + sheetName + "-sht-barcode.jpg", sheetName);
 			}
-			if (programeName.Length > 0)
+			if (programName.Length > 0)
 			{
-				SaveStringToBitmap(XmlJobPath + programeName + "-prg-barcode.jpg", programeName);
+				SaveStringToBitmap(XmlJobPath + programName + "-prg-barcode.jpg", programName);
 			}
 			if (machineName.Length > 0)
 			{
@@ -726,14 +726,14 @@ namespace IxdaLin
 				SaveStringToBitmap(pair.Key, pair.Value);
 			}
 
-			XmlNode labelSibheaderNode;
+			XmlNode barcodeParamsNode;
 			try
 			{
                 if (XmlLabelSizeSetting != null && XmlLabelSizeSetting.Length > 0)
                 {
-                    labelSibheaderNode = xmlDoc.CreateElement("barcode_params");
-                    labelSibheaderNode.InnerXml = XmlLabelSizeSetting;
-                    parNode.AppendChild(labelSibheaderNode);
+                    barcodeParamsNode = xmlDoc.CreateElement("barcode_params");
+                    barcodeParamsNode.InnerXml = XmlLabelSizeSetting;
+                    parNode.AppendChild(barcodeParamsNode);
                 }
 			}	catch(Exception ex)	{}
 			{
