@@ -13,7 +13,7 @@ namespace PDFLibrary
     //
     public struct TextTableRow
     {
-        public bool testWrap;
+        public bool textWrap;
         public uint fontSize;
         public string fontName;
 
@@ -25,14 +25,14 @@ namespace PDFLibrary
         /// The alignment array should have one entry per rowText column.
         /// </summary>
         public TextTableRow(bool bTextWrap, uint iFontSize, string strFontName,
-            Align[] aAlignment, params string[] strRowTest)
+            Align[] aAlignment, params string[] strRowText)
         {
-            testWrap = bTextWrap;
+            textWrap = bTextWrap;
             fontSize = iFontSize;
             fontName = strFontName;
 
             alignment = aAlignment;
-            rowText = strRowTest;
+            rowText = strRowText;
         }
     }
     #endregion

@@ -164,7 +164,7 @@ namespace PDFLibrary
             {
                 string text = (row.rowText != null && col < row.rowText.Length) ? row.rowText[col] : "";
                 uint width = tableParams.columnWidths[col];
-                cellLines[col] = row.testWrap ? GetLines(text, row.fontSize, row.fontName, (width > 2 * padding) ? width - 2 * padding : 0)
+                cellLines[col] = row.textWrap ? GetLines(text, row.fontSize, row.fontName, (width > 2 * padding) ? width - 2 * padding : 0)
                                               : new string[] { text };
                 rowLines = Math.Max(rowLines, cellLines[col].Length);
             }
