@@ -10,7 +10,7 @@ public static class host_fingerprint_extension
     /// </summary>
     public static List<host_fingerprint> Parse(string xml)
     {
-        List<host_fingerprint> htods = new List<host_fingerprint>();
+        List<host_fingerprint> hfps = new List<host_fingerprint>();
 
         XDocument doc = XDocument.Parse(xml);
         if (doc != null)
@@ -22,15 +22,15 @@ public static class host_fingerprint_extension
                 {
                     // Each element is re-serialized to a string and deserialized on its own, so
                     // one bad element throws and aborts the whole parse.
-                    host_fingerprint htod = XmlExtension.Parse<host_fingerprint>(xe.ToString());
-                    if (htod != null)
+                    host_fingerprint hfp = XmlExtension.Parse<host_fingerprint>(xe.ToString());
+                    if (hfp != null)
                     {
-                        htods.Add(htod);
+                        hfps.Add(hfp);
                     }
                 }               
             }
         }
 
-        return htods;
+        return hfps;
     }
 }

@@ -28,18 +28,18 @@ namespace SentinelLDK
             List<host_fingerprint> hfps = host_fingerprint_extension.Parse(xmlstr);
             RedirectActivationData ra = new RedirectActivationData();
 
-            host_fingerprint htod = hfps.FirstOrDefault(x => x.type == "SL-AdminMode");
+            host_fingerprint hfp = hfps.FirstOrDefault(x => x.type == "SL-AdminMode");
            
-            if (htod != null) {
-                ra.SLAdminModeHFPrint = htod.Value;
-                ra.SLAdminModeCRC = htod.crc;
+            if (hfp != null) {
+                ra.SLAdminModeHFPrint = hfp.Value;
+                ra.SLAdminModeCRC = hfp.crc;
             }
 
-            htod = hfps.FirstOrDefault(x => x.type == "SL-UserMode");
-            if (htod != null)
+            hfp = hfps.FirstOrDefault(x => x.type == "SL-UserMode");
+            if (hfp != null)
             {
-                ra.SLUserModeHFPrint = htod.Value;
-                ra.SLUserModeCRC = htod.crc;
+                ra.SLUserModeHFPrint = hfp.Value;
+                ra.SLUserModeCRC = hfp.crc;
             }
 
             return ra;
