@@ -74,9 +74,9 @@ namespace IxdaLin
         /// there is no such child. The name goes into an XPath query, so it must be a plain element
         /// name.
         /// </summary>
-        private String GetChildNoeText(System.Xml.XmlNode xmlNode, String strChindName, String strDefault)
+        private String GetChildNodeText(System.Xml.XmlNode xmlNode, String strChildName, String strDefault)
         {
-            String strCmd = String.Format("./{0}", strChindName);
+            String strCmd = String.Format("./{0}", strChildName);
             System.Xml.XmlNode xnodeIt = xmlNode.SelectSingleNode(strCmd);
             if (xnodeIt == null)
             {
@@ -84,9 +84,9 @@ namespace IxdaLin
             }
             return xnodeIt.InnerText;
         }
-        private String GetChildNoeText(System.Xml.XmlNode xmlNode, String strChindName)
+        private String GetChildNodeText(System.Xml.XmlNode xmlNode, String strChildName)
         {
-            String strCmd = String.Format("./{0}", strChindName);
+            String strCmd = String.Format("./{0}", strChildName);
             System.Xml.XmlNode xnodeIt = xmlNode.SelectSingleNode(strCmd);
             if (xnodeIt == null)
             {
@@ -742,7 +742,7 @@ namespace IxdaLin
 
             if (headYOfset + 2 * (fontSize + fontInCellOffset) < pageHeight - pageBottom)
             {
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "ESTIMATED SHEET RUN TIME: ", GetChildNoeText(nodeIt, "est_time", ""), "LASER MATERIAL NAME:", GetChildNoeText(nodeIt, "laserMaterialName", "") }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "ESTIMATED SHEET RUN TIME: ", GetChildNodeText(nodeIt, "est_time", ""), "LASER MATERIAL NAME:", GetChildNodeText(nodeIt, "laserMaterialName", "") }));
             }
             else
             {
@@ -754,7 +754,7 @@ namespace IxdaLin
                 pageNum++;
 
                 rowList.Clear();
-                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "ESTIMATED SHEET RUN TIME: ", GetChildNoeText(nodeIt, "est_time", ""), "LASER MATERIAL NAME:", GetChildNoeText(nodeIt, "laserMaterialName", "") }));
+                rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new string[] { "ESTIMATED SHEET RUN TIME: ", GetChildNodeText(nodeIt, "est_time", ""), "LASER MATERIAL NAME:", GetChildNodeText(nodeIt, "laserMaterialName", "") }));
                 strTableTitle = "";
                 yOffset = pageTop;
                 headYOfset = yOffset;
@@ -838,10 +838,10 @@ namespace IxdaLin
                 TextAndTables tableCreator = new TextAndTables(new PageSize());
                 foreach (System.Xml.XmlNode nodeItem in nodeList)
                 {
-                    strPrtNames.Add(tableCreator.GetLines(GetString("PART NAME: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_name"), fontSize, "T1", line1Width - 6));
-                    strPrtComments.Add(tableCreator.GetLines(GetString("COMMENT: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_comment"), fontSize, "T1", line1Width - 9));
-                    strPrtWO.Add(tableCreator.GetLines(GetString("WO No: ", maxCharWidth) + GetChildNoeText(nodeItem, "wo_number"), fontSize, "T1", line2Width - 9));
-                    strPrtROUTE.Add(tableCreator.GetLines(GetString("ROUTER No: ", maxCharWidth) + GetChildNoeText(nodeItem, "ro_number"), fontSize, "T1", line2Width - 9));
+                    strPrtNames.Add(tableCreator.GetLines(GetString("PART NAME: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_name"), fontSize, "T1", line1Width - 6));
+                    strPrtComments.Add(tableCreator.GetLines(GetString("COMMENT: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_comment"), fontSize, "T1", line1Width - 9));
+                    strPrtWO.Add(tableCreator.GetLines(GetString("WO No: ", maxCharWidth) + GetChildNodeText(nodeItem, "wo_number"), fontSize, "T1", line2Width - 9));
+                    strPrtROUTE.Add(tableCreator.GetLines(GetString("ROUTER No: ", maxCharWidth) + GetChildNodeText(nodeItem, "ro_number"), fontSize, "T1", line2Width - 9));
                 }
             }
 
@@ -897,7 +897,7 @@ namespace IxdaLin
                 // one shrinks the line pitch below.
                 int extraRows = strPrtNames[partsAdded - 1].Length - 1 + (maxCommentNeeds - 1);
 
-                string strPicName = GetFileWithPathName(GetChildNoeText(nodeItem, "pic_info"));
+                string strPicName = GetFileWithPathName(GetChildNodeText(nodeItem, "pic_info"));
 
                 if ((partsAdded) % 2 == 1) //the first one, let's add the table first
                 {
@@ -935,21 +935,21 @@ namespace IxdaLin
                             Color.White, Color.Black, fontSize - 2, strPrtName, Align.LeftAlign, "T1");
                     }
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNoeText(nodeItem, "size"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNodeText(nodeItem, "size"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNoeText(nodeItem, "customer"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNodeText(nodeItem, "customer"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNoeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNodeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNoeText(nodeItem, "material"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNodeText(nodeItem, "material"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, xOffset + 3, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNoeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNodeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
 
                     foreach (string strPrtComment in strPrtComments[partsAdded - 1])
                     {
@@ -1023,21 +1023,21 @@ namespace IxdaLin
                             Color.White, Color.Black, fontSize - 2, strPrtName, Align.LeftAlign, "T1");
                     }
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNoeText(nodeItem, "size"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("PART SIZE: ", maxCharWidth) + GetChildNodeText(nodeItem, "size"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)),
-                        Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("PART AREA: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_area"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)),
-                        Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNoeText(nodeItem, "customer"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("CUSTOMER: ", maxCharWidth) + GetChildNodeText(nodeItem, "customer"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNoeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("QUANTITY: ", maxCharWidth) + GetChildNodeText(nodeItem, "quantity"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("ESTIMATED PART RUN TIME: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_est_time"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNoeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("REVISION: ", maxCharWidth) + GetChildNodeText(nodeItem, "prt_revision"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNoeText(nodeItem, "material"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("MATERIAL: ", maxCharWidth) + GetChildNodeText(nodeItem, "material"), Align.LeftAlign, "T1");
                     pdfGenerator.AddText(pageNum, char2Offset, (uint)(headYOfset + partRowIndex++ * (fontHeight)), 
-                        Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNoeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
+                        Color.White, Color.Black, fontSize - 2, GetString("DUE DATE: ", maxCharWidth) + GetChildNodeText(nodeItem, "due_date"), Align.LeftAlign, "T1");
 
                     foreach (string strPrtComment in strPrtComments[partsAdded - 1])
                     {
@@ -1169,7 +1169,7 @@ namespace IxdaLin
             }
 
             //add barcode for stk_layout_name
-            string schedule_fn = GetChildNoeText(rootNode, "stk_sht_BarCode");
+            string schedule_fn = GetChildNodeText(rootNode, "stk_sht_BarCode");
             uint w = 0;
             uint h = 0;
             bool hasImage = GetImagePixelSize(schedule_fn, ref w, ref h);
@@ -1189,7 +1189,7 @@ namespace IxdaLin
 
             IncreaseYOffset(ref yOffset, ref pageNum, 30, false);
             // The name text is drawn in white.
-            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "SCHEDULE NAME: " + GetChildNoeText(rootNode, "stk_layout_name"), Align.LeftAlign, "T1");
+            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "SCHEDULE NAME: " + GetChildNodeText(rootNode, "stk_layout_name"), Align.LeftAlign, "T1");
             if (hasImage)
             {
                 // The image is placed after moving down by its height, so yOffset is the image's
@@ -1199,7 +1199,7 @@ namespace IxdaLin
             }
 
             //add sheet layout name
-            string program_fn = GetChildNoeText(rootNode, "stk_pro_BarCode");
+            string program_fn = GetChildNodeText(rootNode, "stk_pro_BarCode");
             hasImage = GetImagePixelSize(program_fn, ref w, ref h);
             if (hasImage)
             {
@@ -1209,7 +1209,7 @@ namespace IxdaLin
 
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + h + 10, true);
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + 10, false);
-            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "PROGRAM NAME: " + GetChildNoeText(rootNode, "stk_pro_name"), Align.LeftAlign, "T1");
+            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "PROGRAM NAME: " + GetChildNodeText(rootNode, "stk_pro_name"), Align.LeftAlign, "T1");
             if (hasImage)
             {
                 IncreaseYOffset(ref yOffset, ref pageNum, h, false);
@@ -1217,7 +1217,7 @@ namespace IxdaLin
             }
 
             //add machine name
-            string machine_fn = GetChildNoeText(rootNode, "stk_mac_BarCode");
+            string machine_fn = GetChildNodeText(rootNode, "stk_mac_BarCode");
             hasImage = GetImagePixelSize(machine_fn, ref w, ref h);
             // The machine barcode keeps its aspect ratio when shrunk to 20 points high. For
             // example, 200 by 40 becomes 100 by 20. If loading failed, w and h still hold the
@@ -1230,7 +1230,7 @@ namespace IxdaLin
 
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + h + 10, true);
             IncreaseYOffset(ref yOffset, ref pageNum, fontSize + 10, false);
-            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "MACHINE NAME: " + GetChildNoeText(rootNode, "stk_mac_name"), Align.LeftAlign, "T1");
+            pdfGenerator.AddText(pageNum, xOffset, yOffset, Color.White, Color.White, fontSize - 2, "MACHINE NAME: " + GetChildNodeText(rootNode, "stk_mac_name"), Align.LeftAlign, "T1");
             if (hasImage)
             {
                 IncreaseYOffset(ref yOffset, ref pageNum, h, false);
@@ -1380,11 +1380,11 @@ namespace IxdaLin
                 // rather than a value taken from the XML.
                 rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns2, new String[] {
                     rowsInOneTable.ToString(), 
-                    GetChildNoeText(nodeItem, "prt_name"), 
-                    GetChildNoeText(nodeItem, "prt_comment"), 
-                    GetChildNoeText(nodeItem, "prt_size"), 
-                    GetChildNoeText(nodeItem, "prt_layoutBasePt"), 
-                    GetChildNoeText(nodeItem, "prt_quantityTotal") }));
+                    GetChildNodeText(nodeItem, "prt_name"), 
+                    GetChildNodeText(nodeItem, "prt_comment"), 
+                    GetChildNodeText(nodeItem, "prt_size"), 
+                    GetChildNodeText(nodeItem, "prt_layoutBasePt"), 
+                    GetChildNodeText(nodeItem, "prt_quantityTotal") }));
 
                 rowsInOneTable++;
             }
@@ -1480,12 +1480,12 @@ namespace IxdaLin
                 }
 
                 rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns2, new String[] {
-                    GetChildNoeText(nodeItem, "pallet_num"), 
-                    GetChildNoeText(nodeItem, "pallet_name"), 
-                    GetChildNoeText(nodeItem, "pallet_size"), 
-                    GetChildNoeText(nodeItem, "pallet_location"),  
-                    GetChildNoeText(nodeItem, "pallet_material"),
-                    GetChildNoeText(nodeItem, "pallet_tableId") }));
+                    GetChildNodeText(nodeItem, "pallet_num"), 
+                    GetChildNodeText(nodeItem, "pallet_name"), 
+                    GetChildNodeText(nodeItem, "pallet_size"), 
+                    GetChildNodeText(nodeItem, "pallet_location"),  
+                    GetChildNodeText(nodeItem, "pallet_material"),
+                    GetChildNodeText(nodeItem, "pallet_tableId") }));
             }
 
             if (rowList.Count > 0)
@@ -1690,13 +1690,13 @@ namespace IxdaLin
                 {
                     uint evalRows = 1;
 
-                    string strToolType = GetChildNoeText(nodeItem, "tool_type", "");
+                    string strToolType = GetChildNodeText(nodeItem, "tool_type", "");
                     // Estimates how many lines a row will wrap to from its text length: about 24
                     // characters fit in the type column and 19 in the size column. For example, a
                     // 50-character type needs 3 rows. Empty text gives 0 rows, so such a row adds
                     // no height to the estimate.
                     uint colNeeds = (uint)Math.Ceiling(strToolType.Length / (24.0));
-                    string strToolSize = GetChildNoeText(nodeItem, "tool_size", "");
+                    string strToolSize = GetChildNodeText(nodeItem, "tool_size", "");
                     uint colNeeds2 = (uint)Math.Ceiling(strToolSize.Length / (19.0));
                     evalRows = Math.Max(colNeeds, colNeeds2);
 
@@ -1704,7 +1704,7 @@ namespace IxdaLin
 
                     if (headYOfset < pageHeight - pageBottom)
                     {
-                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] { GetChildNoeText(nodeItem, "station", ""), GetChildNoeText(nodeItem, "tool_type", ""), GetChildNoeText(nodeItem, "tool_angle", ""), GetChildNoeText(nodeItem, "tool_size", ""), GetChildNoeText(nodeItem, "tool_count", ""), GetChildNoeText(nodeItem, "tool_comment", "") }));
+                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] { GetChildNodeText(nodeItem, "station", ""), GetChildNodeText(nodeItem, "tool_type", ""), GetChildNodeText(nodeItem, "tool_angle", ""), GetChildNodeText(nodeItem, "tool_size", ""), GetChildNodeText(nodeItem, "tool_count", ""), GetChildNodeText(nodeItem, "tool_comment", "") }));
                     }
                     else
                     {
@@ -1713,7 +1713,7 @@ namespace IxdaLin
                         pageNum++;
 
                         rowList.Clear();
-                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] { GetChildNoeText(nodeItem, "station", ""), GetChildNoeText(nodeItem, "tool_type", ""), GetChildNoeText(nodeItem, "tool_angle", ""), GetChildNoeText(nodeItem, "tool_size", ""), GetChildNoeText(nodeItem, "tool_count", ""), GetChildNoeText(nodeItem, "tool_comment", "") }));
+                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] { GetChildNodeText(nodeItem, "station", ""), GetChildNodeText(nodeItem, "tool_type", ""), GetChildNodeText(nodeItem, "tool_angle", ""), GetChildNodeText(nodeItem, "tool_size", ""), GetChildNodeText(nodeItem, "tool_count", ""), GetChildNodeText(nodeItem, "tool_comment", "") }));
                         strTableTitle = "";
                         yOffset = pageTop;
                         headYOfset = yOffset;
@@ -1817,9 +1817,9 @@ namespace IxdaLin
                 {
                     uint availRows = 1;
 
-                    string strToolType = GetChildNoeText(nodeItem, "totaltool_type", "");
+                    string strToolType = GetChildNodeText(nodeItem, "totaltool_type", "");
                     uint colNeeds = (uint)Math.Ceiling(strToolType.Length / (24.0));
-                    string strToolSize = GetChildNoeText(nodeItem, "totaltool_size", "");
+                    string strToolSize = GetChildNodeText(nodeItem, "totaltool_size", "");
                     uint colNeeds2 = (uint)Math.Ceiling(strToolSize.Length / (19.0));
                     availRows = Math.Max(colNeeds, colNeeds2);
 
@@ -1827,7 +1827,7 @@ namespace IxdaLin
 
                     if (headYOfset <  pageHeight - pageBottom)
                     {
-                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] {GetChildNoeText(nodeItem, "totaltool_station", ""), GetChildNoeText(nodeItem, "totaltool_type", ""), GetChildNoeText(nodeItem, "totaltool_angle", ""), GetChildNoeText(nodeItem, "totaltool_size", ""), GetChildNoeText(nodeItem, "totaltool_count", ""), GetChildNoeText(nodeItem, "totaltool_comment", "") }));
+                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] {GetChildNodeText(nodeItem, "totaltool_station", ""), GetChildNodeText(nodeItem, "totaltool_type", ""), GetChildNodeText(nodeItem, "totaltool_angle", ""), GetChildNodeText(nodeItem, "totaltool_size", ""), GetChildNodeText(nodeItem, "totaltool_count", ""), GetChildNodeText(nodeItem, "totaltool_comment", "") }));
                     }
                     else
                     {
@@ -1836,7 +1836,7 @@ namespace IxdaLin
                         pageNum++;
 
                         rowList.Clear();
-                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] {GetChildNoeText(nodeItem, "totaltool_station", ""), GetChildNoeText(nodeItem, "totaltool_type", ""), GetChildNoeText(nodeItem, "totaltool_angle", ""), GetChildNoeText(nodeItem, "totaltool_size", ""), GetChildNoeText(nodeItem, "totaltool_count", ""), GetChildNoeText(nodeItem, "totaltool_comment", "") }));
+                        rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns, new String[] {GetChildNodeText(nodeItem, "totaltool_station", ""), GetChildNodeText(nodeItem, "totaltool_type", ""), GetChildNodeText(nodeItem, "totaltool_angle", ""), GetChildNodeText(nodeItem, "totaltool_size", ""), GetChildNodeText(nodeItem, "totaltool_count", ""), GetChildNodeText(nodeItem, "totaltool_comment", "") }));
                         strTableTitle = "";
                         yOffset = pageTop;
                         headYOfset = yOffset;
@@ -1966,12 +1966,12 @@ namespace IxdaLin
                 }
 
                 rowList.Add(new TextTableRow(true, fontSize, "T1", columnaligns2, new String[] {
-                    GetChildNoeText(nodeItem, "pallet_num"), 
-                    GetChildNoeText(nodeItem, "pallet_name"), 
-                    GetChildNoeText(nodeItem, "pallet_size"), 
-                    GetChildNoeText(nodeItem, "pallet_location"),  
-                    GetChildNoeText(nodeItem, "pallet_material"),
-                    GetChildNoeText(nodeItem, "pallet_tableId") }));
+                    GetChildNodeText(nodeItem, "pallet_num"), 
+                    GetChildNodeText(nodeItem, "pallet_name"), 
+                    GetChildNodeText(nodeItem, "pallet_size"), 
+                    GetChildNodeText(nodeItem, "pallet_location"),  
+                    GetChildNodeText(nodeItem, "pallet_material"),
+                    GetChildNodeText(nodeItem, "pallet_tableId") }));
             }
 
             if (rowList.Count > 0)
@@ -2072,13 +2072,13 @@ namespace IxdaLin
                     tableCreator.SetParams(new TableParams(7, fontHeight, 20, 120, 120, 80, 30, 30, 30), new ColorSpec(Color.White), Align.LeftAlign, 3);
                 }
                 TextTableRow row = new TextTableRow(true, fontSize, "T1", columnaligns2, new String[] {
-                    GetChildNoeText(nodeItem, "prt_num"), 
-                    GetChildNoeText(nodeItem, "prt_name"), 
-                    GetChildNoeText(nodeItem, "prt_comment"), 
-                    GetChildNoeText(nodeItem, "prt_size"), 
-                    GetChildNoeText(nodeItem, "prt_quantity"), 
-                    GetChildNoeText(nodeItem, "prt_tableId"), 
-                    GetChildNoeText(nodeItem, "prt_palletId") });
+                    GetChildNodeText(nodeItem, "prt_num"), 
+                    GetChildNodeText(nodeItem, "prt_name"), 
+                    GetChildNodeText(nodeItem, "prt_comment"), 
+                    GetChildNodeText(nodeItem, "prt_size"), 
+                    GetChildNodeText(nodeItem, "prt_quantity"), 
+                    GetChildNodeText(nodeItem, "prt_tableId"), 
+                    GetChildNodeText(nodeItem, "prt_palletId") });
 
                 rowList.Add(row);
 

@@ -25,7 +25,7 @@ namespace IxdaLin
                 string strPath = xmlFileName.Substring(0, xmlFileName.LastIndexOf('\\') + 1);
                 foreach (XmlNode xmlNode in xmlDoc.DocumentElement.SelectNodes(@"./shts/sht_info"))
                 {
-                    shtXMLFilePath.Add(strPath + GetChildNoeText(xmlNode, "sht_name") + ".xml");
+                    shtXMLFilePath.Add(strPath + GetChildNodeText(xmlNode, "sht_name") + ".xml");
                 }
             }
 

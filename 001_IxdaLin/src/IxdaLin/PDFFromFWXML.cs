@@ -988,9 +988,9 @@ namespace IxdaLin
         /// is none. The name is inserted into an XPath expression, so it must be a plain element
         /// name.
         /// </summary>
-        static string GetChildNoeText(XmlNode xmlNode, string strChindName, string strDefault)
+        static string GetChildNodeText(XmlNode xmlNode, string strChildName, string strDefault)
         {
-            string strPath = string.Format("./{0}", strChindName);
+            string strPath = string.Format("./{0}", strChildName);
             XmlNode xmlSubNode = xmlNode.SelectSingleNode(strPath);
 
             if (xmlSubNode == null)
@@ -1004,9 +1004,9 @@ namespace IxdaLin
         /// <summary>
         /// Same as above, with "" as the default.
         /// </summary>
-        static string GetChildNoeText(XmlNode xmlNode, string strChindName)
+        static string GetChildNodeText(XmlNode xmlNode, string strChildName)
         {
-            string strPath = string.Format("./{0}", strChindName);
+            string strPath = string.Format("./{0}", strChildName);
             XmlNode xmlSubNode = xmlNode.SelectSingleNode(strPath);
 
             if (xmlSubNode == null)
@@ -1461,7 +1461,7 @@ namespace IxdaLin
                 {
                     // The estimated time is read leniently: a missing est_time prints blank.
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                new string[] { "ESTIMATED TIME: ", GetChildNoeText(xmlEstimateTime, @"est_time", ""), "", "" }));
+                                new string[] { "ESTIMATED TIME: ", GetChildNodeText(xmlEstimateTime, @"est_time", ""), "", "" }));
                 }
                 else
                 {
@@ -1472,7 +1472,7 @@ namespace IxdaLin
                     ++pageNum;
                     list.Clear();
                     list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                new string[] { "ESTIMATED TIMES: ", GetChildNoeText(xmlEstimateTime, @"est_time", ""), "", "" }));
+                                new string[] { "ESTIMATED TIMES: ", GetChildNodeText(xmlEstimateTime, @"est_time", ""), "", "" }));
                     strTitle = "";
                     yOffset = pageTop;
                     lastLine = yOffset;
@@ -1522,7 +1522,7 @@ namespace IxdaLin
                 {
                     // The picture path is relative to the XML folder. A missing pic_info yields
                     // just the folder path.
-                    string strPrtImg = strPath + GetChildNoeText(xmlPrtInfo, "pic_info");
+                    string strPrtImg = strPath + GetChildNodeText(xmlPrtInfo, "pic_info");
 
                     // The same two-per-row layout as in the DataSet version. The left part checks
                     // for a page break and draws the frame; the right part advances the row.
@@ -1542,22 +1542,22 @@ namespace IxdaLin
                         pdfGenerator.AddImage(pageNum, strPrtImg, xOffset + prt_nfo_width + 5, lastLine + prt_img_height - 5, prt_img_width - 10, prt_img_height - 10);
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Part Name: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "prt_name"), Align.LeftAlign, "T1");
+                            GetString("Part Name: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "prt_name"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + 2 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Customer: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "customer"), Align.LeftAlign, "T1");
+                            GetString("Customer: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "customer"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + 3 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("WO Number: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "wo_number"), Align.LeftAlign, "T1");
+                            GetString("WO Number: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "wo_number"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + 4 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Router Number: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "ro_number"), Align.LeftAlign, "T1");
+                            GetString("Router Number: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "ro_number"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + 5 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Quantity: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "quantity"), Align.LeftAlign, "T1");
+                            GetString("Quantity: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "quantity"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, xOffset + 3, lastLine + 6 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Estimate Time: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "prt_est_time"), Align.LeftAlign, "T1");
+                            GetString("Estimate Time: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "prt_est_time"), Align.LeftAlign, "T1");
                     }
                     else
                     {
@@ -1565,22 +1565,22 @@ namespace IxdaLin
                         pdfGenerator.AddImage(pageNum, strPrtImg, X_Prt_Info + prt_nfo_width + 5, lastLine + prt_img_height - 5, prt_img_width - 10, prt_img_height - 10);
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Part Name: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "prt_name"), Align.LeftAlign, "T1");
+                            GetString("Part Name: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "prt_name"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + 2 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Customer: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "customer"), Align.LeftAlign, "T1");
+                            GetString("Customer: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "customer"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + 3 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("WO Number: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "wo_number"), Align.LeftAlign, "T1");
+                            GetString("WO Number: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "wo_number"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + 4 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Router Number: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "ro_number"), Align.LeftAlign, "T1");
+                            GetString("Router Number: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "ro_number"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + 5 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Quantity: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "quantity"), Align.LeftAlign, "T1");
+                            GetString("Quantity: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "quantity"), Align.LeftAlign, "T1");
 
                         pdfGenerator.AddText(pageNum, X_Prt_Info, lastLine + 6 * eachCellHeight, System.Drawing.Color.White, System.Drawing.Color.Black, fontSize - 2,
-                            GetString("Estimate Time: ", maxCharCols) + GetChildNoeText(xmlPrtInfo, "prt_est_time"), Align.LeftAlign, "T1");
+                            GetString("Estimate Time: ", maxCharCols) + GetChildNodeText(xmlPrtInfo, "prt_est_time"), Align.LeftAlign, "T1");
 
                         lastLine += calHeight;
                         yOffset += calHeight;
@@ -1692,9 +1692,9 @@ namespace IxdaLin
                             if (lastLine < pageHeight - pageBottom)
                             {
                                 list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                                new string[] { GetChildNoeText(toolInfo, "station", ""), GetChildNoeText(toolInfo, "tool_type", ""),
-                                                GetChildNoeText(toolInfo, "tool_angle", ""), GetChildNoeText(toolInfo, "tool_size", ""),
-                                                GetChildNoeText(toolInfo, "tool_count", "")}));
+                                                new string[] { GetChildNodeText(toolInfo, "station", ""), GetChildNodeText(toolInfo, "tool_type", ""),
+                                                GetChildNodeText(toolInfo, "tool_angle", ""), GetChildNodeText(toolInfo, "tool_size", ""),
+                                                GetChildNodeText(toolInfo, "tool_count", "")}));
                             }
                             else
                             {
@@ -1705,9 +1705,9 @@ namespace IxdaLin
                                 ++pageNum;
                                 list.Clear();
                                 list.Add(new TextTableRow(true, fontSize, "T1", aligns,
-                                                new string[] { GetChildNoeText(toolInfo, "station", ""), GetChildNoeText(toolInfo, "tool_type", ""),
-                                                GetChildNoeText(toolInfo, "tool_angle", ""), GetChildNoeText(toolInfo, "tool_size", ""),
-                                                 GetChildNoeText(toolInfo, "tool_count", "")}));
+                                                new string[] { GetChildNodeText(toolInfo, "station", ""), GetChildNodeText(toolInfo, "tool_type", ""),
+                                                GetChildNodeText(toolInfo, "tool_angle", ""), GetChildNodeText(toolInfo, "tool_size", ""),
+                                                 GetChildNodeText(toolInfo, "tool_count", "")}));
                                 strTitle = "";
                                 yOffset = pageTop;
                                 lastLine = yOffset;
