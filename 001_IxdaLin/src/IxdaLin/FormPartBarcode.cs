@@ -421,7 +421,6 @@ namespace IxdaLin
 					format.LineAlignment = StringAlignment.Near;
 					format.Alignment = StringAlignment.Center;
 
-					int halfX = b.Width / 2;
 					int labelY = b.Height - font.Height;
 					Rectangle rect = new Rectangle( 0, 0, b.Width-1, labelY);
 					g.DrawLine(Pens.Red, rect.Location, new Point(rect.Right, rect.Bottom));

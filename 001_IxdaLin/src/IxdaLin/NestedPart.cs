@@ -17,8 +17,7 @@ namespace IxdaLin
         
         public string GetPartSizeInfo()
         {
-            string ret = Size + " x " + Thickness;
-            return ret;
+            return Size + " x " + Thickness;
         }
 
         public void ReadPartNode( XmlNode node)

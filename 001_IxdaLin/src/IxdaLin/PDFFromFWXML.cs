@@ -880,12 +880,12 @@ namespace IxdaLin
         {
             if (File.Exists(xmlFileName))
             {
-                DataSet dt = new DataSet();
-                dt.ReadXml(xmlFileName);
+                DataSet ds = new DataSet();
+                ds.ReadXml(xmlFileName);
 
                 // Each row of "pics" names a part picture in its pic_info column. A path that no
                 // longer exists is skipped, so running this twice does not throw.
-                foreach (DataRow dr in dt.Tables["pics"].Rows)
+                foreach (DataRow dr in ds.Tables["pics"].Rows)
                 {
                     if (File.Exists(dr["pic_info"].ToString()))
                     {
@@ -898,7 +898,7 @@ namespace IxdaLin
                 // row of "shts".
                 if (shtXMLFilePath.Length > 0)
                 {
-                    foreach (DataRow dr in dt.Tables["sht_info"].Rows)
+                    foreach (DataRow dr in ds.Tables["sht_info"].Rows)
                     {
                         if (File.Exists(dr["pic"].ToString()))
                         {
@@ -906,9 +906,9 @@ namespace IxdaLin
                         }
                     }
                 }
-                else if (File.Exists(dt.Tables["shts"].Rows[0]["pic"].ToString()))
+                else if (File.Exists(ds.Tables["shts"].Rows[0]["pic"].ToString()))
                 {
-                    File.Delete(dt.Tables["shts"].Rows[0]["pic"].ToString());
+                    File.Delete(ds.Tables["shts"].Rows[0]["pic"].ToString());
                 }
                 
 
@@ -916,9 +916,9 @@ namespace IxdaLin
                 // DataSet loaded above.
                 File.Delete(xmlFileName);
 
-                if (dt != null)
+                if (ds != null)
                 {
-                    dt.Dispose();
+                    ds.Dispose();
                 }
             }
 
